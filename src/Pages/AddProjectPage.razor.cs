@@ -1,0 +1,56 @@
+using Radzen;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Graph;
+
+namespace ValdaDex.Pages;
+
+public partial class AddProjectPage
+{
+    [Inject]
+    private DialogService DialogService { get; set; }
+
+    [Inject]
+    private GraphServiceClient _graph { get; set; }
+    private Group? model = new Group();
+    public List<Group>? groups { get; set; }
+
+    private bool ready {get; set;}
+
+    public string? GroupId {get; set;}
+
+    protected async override Task OnInitializedAsync()
+    {
+        var groupsPage = await _graph.Groups.Request().GetAsync();
+        groups = new List<Group>();
+        var pageIterator = PageIterator<Group>
+            .CreatePageIterator(
+                _graph,
+                groupsPage,
+                (g) =>
+                {
+                    groups.Add(g);
+                    return true;
+                });
+
+        await pageIterator.IterateAsync();
+
+        ready = true;
+    }
+
+    protected override void OnParametersSet()
+    {
+    }
+
+    private async void OnSubmit(Group model)
+    {
+        var plan = new PlannerPlan
+        {
+            Owner = groups.Where(a => a.DisplayName == GroupId).First().Id,
+            Title = model.DisplayName
+        };
+
+        await _graph.Planner.Plans.Request().AddAsync(plan);
+
+        DialogService.Close(model);
+    }
+}

@@ -1,0 +1,78 @@
+using MForce365.Shared;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Localization;
+using Microsoft.Graph;
+using Microsoft.JSInterop;
+using System;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace ValdaDex.Pages
+{
+    public partial class MeetingGuest : ComponentBase
+    {
+        [Parameter]
+        public string url { get; set; }
+
+        public class documentData
+        {
+            public string name { get; set; }
+        }
+
+        public MForceMeeting runningMeeting { get; set; }
+        public HttpClient NoAuthenticationClient { get; set; }
+        public System.Threading.Timer timer;
+
+        protected override async Task OnInitializedAsync()
+        {
+
+            NoAuthenticationClient = ClientFactory.CreateClient("ServerAPI.NoAuthenticationClient");
+            await LoadMeeting(url);
+
+            timer = new System.Threading.Timer(
+                async (stateInfo) =>
+                {
+                    await LoadMeeting(url);
+                    StateHasChanged();
+                }, new System.Threading.AutoResetEvent(false), 5000, 5000);
+            loading = false;
+        }
+
+        public async Task LoadMeeting(string MeetingId)
+        {
+
+            var FunctionURL = "https://meetingfunctions.example/api/GetMeeting?code=YOUR_FUNCTION_KEY";
+
+            var request = new HttpRequestMessage
+            {
+                Method = HttpMethod.Post,
+                RequestUri = new Uri(FunctionURL),
+                Content = new StringContent(MeetingId, Encoding.UTF8),
+
+            };
+            var result = await NoAuthenticationClient.SendAsync(request);
+            var JsonString = await result.Content.ReadAsStringAsync();
+
+            var options = new System.Text.Json.JsonSerializerOptions
+            {
+                AllowTrailingCommas = true,
+                PropertyNameCaseInsensitive = true,
+            };
+            MeetingStorage StoredMeeting = System.Text.Json.JsonSerializer.Deserialize<MeetingStorage>(JsonString, options);
+            runningMeeting = System.Text.Json.JsonSerializer.Deserialize<MForceMeeting>(StoredMeeting.MForceMeeting, options);
+
+        }
+
+        public bool loading { get; set; } = true;
+
+        [Inject]
+        private IStringLocalizer<mForce365Strings> Loc { get; set; }
+
+        [Inject]
+        private IHttpClientFactory ClientFactory { get; set; }
+
+    }
+}

@@ -1,0 +1,14 @@
+using MForce365.Shared;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Localization;
+using Radzen.Blazor;
+
+namespace ValdaDex.Pages
+{
+
+    public partial class MeetingParticipants
+    {
+
+    }
+
+}
