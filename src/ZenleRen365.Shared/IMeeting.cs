@@ -22,7 +22,7 @@ namespace ZenleRen365.Shared
         string RemainingTime { get; set; }
         string Notes { get; set; }
         bool NotesMinimized { get; set; }
-        List<MeetingNote> AdditionalNotes { get; set; }
+        List<AdditionalNote> AdditionalNotes { get; set; }
         List<MeetingAgendaItems> MeetingAgenda { get; set; }
         List<MeetingParticipant> Participants { get; set; }
         List<ZenleRenTask> ActionItems { get; set; }
@@ -43,7 +43,7 @@ namespace ZenleRen365.Shared
         Task ReloadAsync(GraphServiceClient graph);
     }
 
-    public class MeetingNote
+    public class AdditionalNote
     {
         public string Note { get; set; }
         public string Author { get; set; }

@@ -13,7 +13,7 @@ namespace ZenleRen365.Shared
             var sb = new StringBuilder($"<h1>{meeting.Name}</h1>");
             List("Agenda", meeting.MeetingAgenda?.Select(a => $"{a.Title} - {a.estStartTime:HH:mm}"), sb);
             sb.Append($"<h2>Notes</h2>{meeting.Notes}");
-            foreach (var note in meeting.AdditionalNotes ?? new List<MeetingNote>())
+            foreach (var note in meeting.AdditionalNotes ?? new List<AdditionalNote>())
             {
                 sb.Append(note.Note);
             }

@@ -14,7 +14,7 @@ namespace ZenleRen365.Shared
         public string RemainingTime { get; set; }
         public string Notes { get; set; }
         public bool NotesMinimized { get; set; } = true;
-        public List<MeetingNote> AdditionalNotes { get; set; } = new List<MeetingNote>();
+        public List<AdditionalNote> AdditionalNotes { get; set; } = new List<AdditionalNote>();
         public List<MeetingAgendaItems> MeetingAgenda { get; set; } = new List<MeetingAgendaItems>();
         public List<MeetingParticipant> Participants { get; set; } = new List<MeetingParticipant>();
         public List<ZenleRenTask> ActionItems { get; set; } = new List<ZenleRenTask>();
@@ -58,7 +58,7 @@ namespace ZenleRen365.Shared
 
         public void AddNote(string html, string author)
         {
-            AdditionalNotes.Add(new MeetingNote { Note = html, Author = author, Time = DateTime.Now });
+            AdditionalNotes.Add(new AdditionalNote { Note = html, Author = author, Time = DateTime.Now });
         }
 
         public void Notify() => OnChange?.Invoke();

@@ -1,6 +1,8 @@
 using Radzen;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using Group = Microsoft.Graph.Models.Group;
 
 namespace ValdaDex.Pages;
 
@@ -20,9 +22,9 @@ public partial class AddProjectPage
 
     protected async override Task OnInitializedAsync()
     {
-        var groupsPage = await _graph.Groups.Request().GetAsync();
+        var groupsPage = await _graph.Groups.GetAsync();
         groups = new List<Group>();
-        var pageIterator = PageIterator<Group>
+        var pageIterator = PageIterator<Group, GroupCollectionResponse>
             .CreatePageIterator(
                 _graph,
                 groupsPage,
@@ -49,8 +51,8 @@ public partial class AddProjectPage
             Title = model.DisplayName
         };
 
-        await _graph.Planner.Plans.Request().AddAsync(plan);
+        var created = await _graph.Planner.Plans.PostAsync(plan);
 
-        DialogService.Close(model);
+        DialogService.Close(created);
     }
 }

@@ -1,11 +1,9 @@
-using ZenleRen365.Shared.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using ValdaDex.Services;
-using ValdaDex.Services.Responses;
 using System.Security.Principal;
 using Radzen;
 using Microsoft.Graph;

@@ -272,9 +272,8 @@ namespace ValdaDex.Pages
             };
 
             var drive = await _graph.Me.Drive.GetAsync();
-            var thisItem = drive.Items.Where(a => a.Id == runningMeeting.MeetingFolderId).FirstOrDefault();
-
-            await _graph.Drives[drive.Id].Items[thisItem.Id].Content.PutAsync(ms);
+            ms.Position = 0;
+            var thisItem = await _graph.Drives[drive.Id].Items[runningMeeting.MeetingFolderId].ItemWithPath(fileName).Content.PutAsync(ms);
             runningMeeting.binderdocId = thisItem.Id;
 
             return thisItem.WebUrl;
@@ -349,7 +348,7 @@ namespace ValdaDex.Pages
 
                 mystorage.ZenleRenMeeting = JsonSerializer.Serialize(runningMeeting);
 
-                var result = await NoAuthenticationClient.PostAsJsonAsync<MeetingStorage>("https://functions.example/api/saveMeetingFile?code=YOUR_FUNCTION_KEY", mystorage);
+                var result = await NoAuthenticationClient.PostAsJsonAsync<MeetingStorage>("api/saveMeetingFile", mystorage);
 
                 var options = new JsonSerializerOptions
                 {
@@ -536,8 +535,11 @@ namespace ValdaDex.Pages
             {
                 runningMeeting.Decisions = new List<MeetingDecision>();
             }
-            runningMeeting.Decisions.Add((MeetingDecision)newdecision);
-            runningMeeting.Notify();
+            if (newdecision != null)
+            {
+                runningMeeting.Decisions.Add((MeetingDecision)newdecision);
+                runningMeeting.Notify();
+            }
             StateHasChanged();
         }
 
@@ -560,7 +562,7 @@ namespace ValdaDex.Pages
 
             var driveContent = _graph.Drives[driveItem.Id].Items[runningMeeting.binderdocId].Content;
 
-            Action<ContentRequestBuilder.ContentRequestBuilderGetRequestConfiguration> config = (requestConfiguration =>
+            Action<Microsoft.Kiota.Abstractions.RequestConfiguration<ContentRequestBuilder.ContentRequestBuilderGetQueryParameters>> config = (requestConfiguration =>
                 requestConfiguration.Headers.Add("format", "pdf"));
                 
 
@@ -596,7 +598,7 @@ namespace ValdaDex.Pages
 
                 if (thiseventoriginal.Body == null)
                 {
-                    thiseventoriginal.Body = new ItemBody { Content = "<body></body>", ContentType = BodyType.Html };
+                    thiseventoriginal.Body = new ItemBody { Content = "<body></body>", ContentType = Microsoft.Graph.Models.BodyType.Html };
                 }
 
 

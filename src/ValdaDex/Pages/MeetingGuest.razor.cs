@@ -1,4 +1,4 @@
-using MForce365.Shared;
+using ZenleRen365.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Microsoft.Graph;
@@ -22,7 +22,7 @@ namespace ValdaDex.Pages
             public string name { get; set; }
         }
 
-        public MForceMeeting runningMeeting { get; set; }
+        public ZenleRenMeeting runningMeeting { get; set; }
         public HttpClient NoAuthenticationClient { get; set; }
         public System.Threading.Timer timer;
 
@@ -44,12 +44,12 @@ namespace ValdaDex.Pages
         public async Task LoadMeeting(string MeetingId)
         {
 
-            var FunctionURL = "https://meetingfunctions.example/api/GetMeeting?code=YOUR_FUNCTION_KEY";
+            var FunctionURL = "api/GetMeeting";
 
             var request = new HttpRequestMessage
             {
                 Method = HttpMethod.Post,
-                RequestUri = new Uri(FunctionURL),
+                RequestUri = new Uri(FunctionURL, UriKind.Relative),
                 Content = new StringContent(MeetingId, Encoding.UTF8),
 
             };
@@ -62,14 +62,14 @@ namespace ValdaDex.Pages
                 PropertyNameCaseInsensitive = true,
             };
             MeetingStorage StoredMeeting = System.Text.Json.JsonSerializer.Deserialize<MeetingStorage>(JsonString, options);
-            runningMeeting = System.Text.Json.JsonSerializer.Deserialize<MForceMeeting>(StoredMeeting.MForceMeeting, options);
+            runningMeeting = System.Text.Json.JsonSerializer.Deserialize<ZenleRenMeeting>(StoredMeeting.ZenleRenMeeting, options);
 
         }
 
         public bool loading { get; set; } = true;
 
         [Inject]
-        private IStringLocalizer<mForce365Strings> Loc { get; set; }
+        private IStringLocalizer<zenleRen365Strings> Loc { get; set; }
 
         [Inject]
         private IHttpClientFactory ClientFactory { get; set; }

@@ -1,4 +1,4 @@
-using MForce365.Shared;
+using ZenleRen365.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Radzen.Blazor;
@@ -9,7 +9,7 @@ namespace ValdaDex.Pages
     public partial class MeetingNotes
     {
         [Inject]
-        private IStringLocalizer<mForce365Strings> Loc { get; set; }
+        private IStringLocalizer<zenleRen365Strings> Loc { get; set; }
 
     }
 

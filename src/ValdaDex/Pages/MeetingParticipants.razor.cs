@@ -1,4 +1,4 @@
-using MForce365.Shared;
+using ZenleRen365.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Radzen.Blazor;

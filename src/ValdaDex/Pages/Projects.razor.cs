@@ -62,7 +62,7 @@ namespace ValdaDex.Pages
         {
             var groups = await _graph.Groups.GetAsync();
             List<PlannerPlan> wrkRel = new List<PlannerPlan>();
-            PlannerPlan result = await dialogService.OpenAsync<AddProject>(Loc["CreateNewProject"], new Dictionary<string, object>(), null);
+            PlannerPlan result = await dialogService.OpenAsync<AddProjectPage>(Loc["CreateNewProject"], new Dictionary<string, object>(), null);
 
             if(result != null)
             {

@@ -1,4 +1,4 @@
-using MForce365.Shared;
+using ZenleRen365.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Radzen.Blazor;
@@ -14,7 +14,7 @@ namespace ValdaDex.Pages
         public string Url { get; set; }
         public string QRText { get; set; }
         [Inject]
-        private IStringLocalizer<mForce365Strings> Loc { get; set; }
+        private IStringLocalizer<zenleRen365Strings> Loc { get; set; }
 
         protected override Task OnInitializedAsync()
         {

@@ -1,9 +1,7 @@
-using MForce.Components.Schedule;
-using MForce365.Shared;
-using ValdaDex.Data;
+using ZenleRen.Components.Schedule;
+using ZenleRen365.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
-using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Graph;
 using Microsoft.Graph.Me.SendMail;

@@ -1,5 +1,5 @@
 using System.Linq.Expressions;
-using MForce365.Shared;
+using ZenleRen365.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -14,7 +14,7 @@ namespace ValdaDex.Pages
         [Inject] AuthenticationStateProvider _authState { get; set; }
         [Inject] NavigationManager _navman { get; set; }
         [Inject] AppConfiguration config { get; set; }
-        [Inject] IStringLocalizer<mForce365Strings> Loc { get; set; }
+        [Inject] IStringLocalizer<zenleRen365Strings> Loc { get; set; }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {

@@ -1,4 +1,4 @@
-using MForce.Components;
+using ZenleRen.Components;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
