@@ -11,6 +11,7 @@ namespace Office365Stub
 {
     public class SignIn
     {
+        private const string Session = "stand-in-session";
         private readonly RSA key = RSA.Create(2048);
         private readonly ConcurrentDictionary<string, Dictionary<string, string>> codes = new();
         private readonly GraphStore store;
@@ -49,10 +50,16 @@ namespace Office365Stub
                 return Results.Json(new { keys = new[] { new { kty = "RSA", use = "sig", alg = "RS256", kid = "stand-in", n = WebEncoders.Base64UrlEncode(parameters.Modulus), e = WebEncoders.Base64UrlEncode(parameters.Exponent) } } });
             });
 
-            // Signs the user in at once: no form, straight back to the client with a code
-            app.MapGet("/authorize", (HttpRequest request, SignIn signIn) =>
+            // Signs the user in at once: no form, straight back to the client with a code. A silent sign-in
+            // (prompt=none) succeeds only while the session that the last sign-in started lasts.
+            app.MapGet("/authorize", (HttpRequest request, HttpResponse response, SignIn signIn) =>
             {
                 var query = request.Query.ToDictionary(q => q.Key, q => q.Value.ToString());
+                if (query.GetValueOrDefault("prompt") == "none" && !request.Cookies.ContainsKey(Session))
+                {
+                    return Results.Redirect(QueryHelpers.AddQueryString(query["redirect_uri"], new Dictionary<string, string> { ["error"] = "login_required", ["state"] = query.GetValueOrDefault("state", "") }));
+                }
+                response.Cookies.Append(Session, "signed-in", new CookieOptions { HttpOnly = true, SameSite = SameSiteMode.Lax });
                 var code = Guid.NewGuid().ToString("N");
                 signIn.codes[code] = query;
                 var back = QueryHelpers.AddQueryString(query["redirect_uri"], new Dictionary<string, string> { ["code"] = code, ["state"] = query.GetValueOrDefault("state", "") });
@@ -102,8 +109,9 @@ namespace Office365Stub
                 return Results.Json(new { sub = (string)user["id"], name = (string)user["displayName"], preferred_username = (string)user["userPrincipalName"], email = (string)user["mail"] });
             });
 
-            app.MapGet("/logout", (HttpRequest request) =>
+            app.MapGet("/logout", (HttpRequest request, HttpResponse response) =>
             {
+                response.Cookies.Delete(Session);
                 string back = request.Query["post_logout_redirect_uri"];
                 return back == null ? Results.Ok() : Results.Redirect(QueryHelpers.AddQueryString(back, "state", request.Query["state"].ToString()));
             });
