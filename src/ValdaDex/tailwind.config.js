@@ -7,7 +7,7 @@ module.exports = {
     plugins: [function ({ addComponents, theme }) {
         addComponents({
             '.row': { display: 'flex', flexWrap: 'wrap', marginLeft: '-0.5rem', marginRight: '-0.5rem' },
-            '.row > *': { flexShrink: '0', maxWidth: '100%', paddingLeft: '0.5rem', paddingRight: '0.5rem', width: '100%' },
+            '.row > *': { maxWidth: '100%', paddingLeft: '0.5rem', paddingRight: '0.5rem' },
             '.col': { flex: '1 0 0%' },
             ...cols('')
         });

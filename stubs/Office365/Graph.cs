@@ -90,18 +90,21 @@ namespace Office365Stub
                 next = sorted.FirstOrDefault(s => string.CompareOrdinal(s, previous) > 0) ?? "";
             }
 
+            // Digits and capitals only, so that hints sort alike ordinally and by culture
+            const string digits = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ";
             var result = new StringBuilder();
             bool bounded = next != "";
             for (int i = 0; ; i++)
             {
-                int low = i < previous.Length ? previous[i] : '!';
-                int high = bounded && i < next.Length ? next[i] : '~' + 1;
+                int low = i < previous.Length ? digits.IndexOf(previous[i]) : -1;
+                int high = bounded && i < next.Length ? digits.IndexOf(next[i]) : digits.Length;
                 if (high - low > 1)
                 {
-                    return result.Append((char)((low + high) / 2)).ToString();
+                    return result.Append(digits[(low + high) / 2]).ToString();
                 }
-                result.Append((char)low);
-                bounded &= high == low;
+                var kept = digits[Math.Max(low, 0)];
+                result.Append(kept);
+                bounded &= i < next.Length && next[i] == kept;
             }
         }
     }

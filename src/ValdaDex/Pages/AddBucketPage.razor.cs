@@ -12,7 +12,7 @@ namespace ValdaDex.Pages
         [Inject]
         private DialogService DialogService { get; set; }
         [Parameter]
-        public string model { get; set; }
+        public string model { get; set; } = "";
         private void OnSubmit()
         {
             DialogService.Close(this.model);
