@@ -1,0 +1,70 @@
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using Bunit;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.WebUtilities;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Http;
+using Microsoft.Graph;
+using Office365Stub;
+
+namespace ValdaDex.Tests
+{
+    /// <summary>The Office365 stand-in hosted in the test process, and an access token from its own sign-in</summary>
+    public class StandIn : WebApplicationFactory<Office365Stub.Program>
+    {
+        private string token;
+
+        public GraphStore Store => Services.GetRequiredService<GraphStore>();
+
+        public string Token => token ??= Task.Run(SignIn).GetAwaiter().GetResult();
+
+        private async Task<string> SignIn()
+        {
+            var client = CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            var verifier = new string('v', 43);
+            var challenge = WebEncoders.Base64UrlEncode(SHA256.HashData(Encoding.ASCII.GetBytes(verifier)));
+            var back = await client.GetAsync($"/authorize?client_id=valdadex&redirect_uri=http://localhost/cb&response_type=code&state=s&code_challenge={challenge}&code_challenge_method=S256");
+            var code = QueryHelpers.ParseQuery(back.Headers.Location.Query)["code"].ToString();
+            var tokens = await client.PostAsync("/token", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["grant_type"] = "authorization_code", ["code"] = code, ["code_verifier"] = verifier, ["client_id"] = "valdadex"
+            }));
+            return JsonDocument.Parse(await tokens.Content.ReadAsStringAsync()).RootElement.GetProperty("access_token").GetString();
+        }
+    }
+
+    /// <summary>A bunit context with the services registered as Program.cs registers them, against the stand-in, for a signed-in user</summary>
+    public abstract class AppTest : BunitContext, IClassFixture<StandIn>
+    {
+        protected readonly StandIn StandIn;
+
+        protected GraphServiceClient Graph => Services.GetRequiredService<GraphServiceClient>();
+
+        protected AppTest(StandIn standIn)
+        {
+            StandIn = standIn;
+            JSInterop.Mode = JSRuntimeMode.Loose;
+            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+            {
+                ["Graph:BaseUrl"] = "http://localhost:5100/v1.0", ["MeetingStore:BaseUrl"] = "http://localhost:5100/"
+            }).Build();
+            var token = standIn.Token;
+            ValdaDex.Program.AddServices(Services, configuration).AddHttpMessageHandler(() => new BearerToken(token));
+            Services.ConfigureAll<HttpClientFactoryOptions>(o => o.HttpMessageHandlerBuilderActions.Add(b => b.PrimaryHandler = standIn.Server.CreateHandler()));
+            Services.AddScoped(_ => standIn.CreateClient());
+            AddAuthorization().SetAuthorized("Alex Wilber");
+        }
+
+        private class BearerToken(string token) : DelegatingHandler
+        {
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                request.Headers.Authorization = new("Bearer", token);
+                return base.SendAsync(request, cancellationToken);
+            }
+        }
+    }
+}
