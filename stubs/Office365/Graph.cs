@@ -115,7 +115,7 @@ namespace Office365Stub
 
         private static IResult Collection(IEnumerable<JsonNode> items) => Results.Json(new JsonObject { ["value"] = new JsonArray(items.Select(i => i.DeepClone()).ToArray()) });
         private static IResult One(JsonNode item) => item == null ? Results.NotFound() : Results.Json(item.DeepClone());
-        private static async Task<JsonObject> Body(HttpRequest request) => (JsonObject)await JsonNode.ParseAsync(request.Body);
+        private static async Task<JsonObject> Body(HttpRequest request) => (JsonObject)await JsonNode.ParseAsync(request.Body, new JsonNodeOptions { PropertyNameCaseInsensitive = true });
         private static void Merge(JsonObject target, JsonObject patch)
         {
             foreach (var (key, value) in patch.ToList())
