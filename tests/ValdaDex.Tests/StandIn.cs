@@ -2,6 +2,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using Bunit;
+using Bunit.TestDoubles;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Configuration;
@@ -41,12 +42,17 @@ namespace ValdaDex.Tests
     {
         protected readonly StandIn StandIn;
 
+        protected readonly BunitAuthorizationContext Auth;
+
+        protected GraphStore Store => StandIn.Store;
+
         protected GraphServiceClient Graph => Services.GetRequiredService<GraphServiceClient>();
 
         protected AppTest(StandIn standIn)
         {
             StandIn = standIn;
             JSInterop.Mode = JSRuntimeMode.Loose;
+            DefaultWaitTimeout = TimeSpan.FromSeconds(10);
             var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
             {
                 ["Graph:BaseUrl"] = "http://localhost:5100/v1.0", ["MeetingStore:BaseUrl"] = "http://localhost:5100/"
@@ -55,8 +61,25 @@ namespace ValdaDex.Tests
             ValdaDex.Program.AddServices(Services, configuration).AddHttpMessageHandler(() => new BearerToken(token));
             Services.ConfigureAll<HttpClientFactoryOptions>(o => o.HttpMessageHandlerBuilderActions.Add(b => b.PrimaryHandler = standIn.Server.CreateHandler()));
             Services.AddScoped(_ => standIn.CreateClient());
-            AddAuthorization().SetAuthorized("Alex Wilber");
+            Auth = AddAuthorization();
+            Auth.SetAuthorized("Alex Wilber");
         }
+
+        private IRenderedComponent<Radzen.Blazor.RadzenDialog> dialogs;
+
+        /// <summary>Where the dialogs that DialogService opens render, as in MainLayout</summary>
+        protected IRenderedComponent<Radzen.Blazor.RadzenDialog> Dialogs => dialogs ??= Render<Radzen.Blazor.RadzenDialog>();
+
+        /// <summary>Opens a dialog as the pages do; the task ends with the value the dialog closes with</summary>
+        protected Task<dynamic> OpenDialog<T>(Dictionary<string, object> parameters) where T : Microsoft.AspNetCore.Components.ComponentBase
+        {
+            var service = Services.GetRequiredService<Radzen.DialogService>();
+            return Dialogs.InvokeAsync(() => service.OpenAsync<T>("", parameters));
+        }
+
+        /// <summary>Clicks the button that shows the text</summary>
+        protected static void Click(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> component, string text) =>
+            component.FindAll("button").First(b => b.TextContent.Trim().EndsWith(text)).Click();
 
         private class BearerToken(string token) : DelegatingHandler
         {
