@@ -85,7 +85,7 @@ namespace ValdaDex.Tests
                 var closedWith = OpenDialog<ActionItemsPicker>(new() { ["runningMeeting"] = meeting });
                 Dialogs.WaitForElement("input[name=NewActionItem]").Change(title);
                 Click(Dialogs, "add");
-                Dialogs.WaitForAssertion(() => Assert.Contains(StandIn.Store.TodoTasks, t => (string)t["title"] == title && (string)t["listId"] == "todo-tasks"));
+                Eventually(() => Assert.Contains(StandIn.Store.TodoTasks, t => (string)t["title"] == title && (string)t["listId"] == "todo-tasks"));
                 Click(Dialogs, "Close");
 
                 Assert.Equal(automatically ? new[] { title } : new string[0], meeting.ActionItems.Select(a => a.title));
@@ -104,7 +104,7 @@ namespace ValdaDex.Tests
             form.Find("input[name=Email]").Change("lee.gu@contoso.example");
             form.Find("form").Submit();
 
-            form.WaitForAssertion(() => Assert.Contains("lee.gu@contoso.example", StandIn.Store.Events[1]["attendees"].ToJsonString()));
+            Eventually(() => Assert.Contains("lee.gu@contoso.example", StandIn.Store.Events[1]["attendees"].ToJsonString()));
             Assert.Equal("Lee Gu", meeting.Participants.Last().Name);
         }
 

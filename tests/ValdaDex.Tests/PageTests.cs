@@ -136,7 +136,7 @@ namespace ValdaDex.Tests
             Assert.Equal("Weekly sync v2", (await Agenda.LoadAllAsync(Graph)).Single().Name);
 
             Click(page, "delete");
-            page.WaitForAssertion(() => Assert.Equal("[]", System.Text.Encoding.UTF8.GetString(Store.Content[(string)Store.Items.Single(i => (string)i["name"] == Agenda.FileName)["id"]])));
+            Eventually(() => Assert.Equal("[]", System.Text.Encoding.UTF8.GetString(Store.Content[(string)Store.Items.Single(i => (string)i["name"] == Agenda.FileName)["id"]])));
             Assert.DoesNotContain("Weekly sync", page.Markup);
         }
     }

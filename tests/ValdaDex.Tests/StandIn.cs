@@ -77,6 +77,23 @@ namespace ValdaDex.Tests
             return Dialogs.InvokeAsync(() => service.OpenAsync<T>("", parameters));
         }
 
+        /// <summary>Retries the assertion until it passes: for what the stand-in holds, which no render announces</summary>
+        protected static void Eventually(Action assertion)
+        {
+            for (var tries = 0; ; tries++)
+            {
+                try
+                {
+                    assertion();
+                    return;
+                }
+                catch (Exception) when (tries < 100)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
         /// <summary>Clicks the button that shows the text</summary>
         protected static void Click(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> component, string text) =>
             component.FindAll("button").First(b => b.TextContent.Trim().EndsWith(text)).Click();

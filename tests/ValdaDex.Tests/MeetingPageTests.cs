@@ -1,0 +1,70 @@
+using System.Net.Http.Json;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Bunit;
+using DocumentFormat.OpenXml.Packaging;
+using Microsoft.Extensions.DependencyInjection;
+using ValdaDex.Pages;
+using ZenleRen365.Shared;
+
+namespace ValdaDex.Tests
+{
+    public class MeetingPageTests(StandIn standIn) : AppTest(standIn)
+    {
+        private JsonObject File(string name)
+        {
+            var folder = (string)Store.Items.First(i => i["folder"] != null)["id"];
+            return Store.Items.ToList().FirstOrDefault(i => (string)i["name"] == name && (string)i["parentReference"]["id"] == folder);
+        }
+
+        private byte[] Content(string name) => File(name) is { } file && Store.Content.TryGetValue((string)file["id"], out var bytes) ? bytes : null;
+
+        private JsonNode State() => JsonNode.Parse(Content("thisMeeting.meetingv1"));
+
+        [Fact]
+        public void Running_a_meeting_keeps_its_state_in_the_meeting_folder_with_the_menu_of_each_status_and_a_binder()
+        {
+            var page = Render<Meeting>(p => p.Add(m => m.MeetingId, (string)Store.Events[0]["id"]));
+            Eventually(() => Assert.NotNull(Content("thisMeeting.meetingv1")));
+            Assert.Contains("Invite participants", page.Markup);
+            Assert.DoesNotContain("Add decision", page.Markup);
+
+            Click(page, "Start");
+            Eventually(() => Assert.Equal((int)MeetingStatus.InSession, (int)State()["Status"]));
+            Assert.Contains("Add decision", page.Markup);
+            Assert.DoesNotContain("Invite participants", page.Markup);
+            page.Find("textarea[name=Notes]").Change("Launch in May");
+            Click(page, "End");
+
+            Eventually(() =>
+            {
+                Assert.Equal((int)MeetingStatus.Ended, (int)State()["Status"]);
+                Assert.Equal("Launch in May", (string)State()["Notes"]);
+                Assert.Contains("Meeting ended at", State()["AdditionalNotes"].ToJsonString());
+            });
+            Assert.Contains("Finalize binder", page.Markup);
+            page.FindAll("span").First(s => s.TextContent == "Get binder").Click();
+            Eventually(() => Assert.NotNull(Content("MeetingBinder.docx")));
+            using var binder = WordprocessingDocument.Open(new MemoryStream(Content("MeetingBinder.docx")), false);
+            Assert.Contains("Falcon weekly sync", binder.MainDocumentPart.Document.Body.InnerText);
+        }
+
+        [Fact]
+        public async Task The_guest_view_shows_the_meeting_as_it_was_saved_to_the_meeting_store_and_changes_nothing()
+        {
+            IMeeting meeting = new ZenleRenMeeting(await Graph.Me.Events[(string)Store.Events[1]["id"]].GetAsync()) { Notes = "Budget approved", Status = MeetingStatus.InSession };
+            meeting.Decisions.Add(new MeetingDecision { Title = "Launch in May", Status = "Agreed" });
+            var client = Services.GetRequiredService<IHttpClientFactory>().CreateClient("ServerAPI.NoAuthenticationClient");
+            var saved = await (await client.PostAsJsonAsync("api/saveMeetingFile", new MeetingStorage { PartitionKey = "ZenleRen365", ZenleRenMeeting = JsonSerializer.Serialize(meeting) }))
+                .Content.ReadFromJsonAsync<MeetingStorage>();
+
+            var page = Render<MeetingGuest>(p => p.Add(g => g.url, saved.RowKey));
+            page.WaitForAssertion(() => Assert.Contains("Budget review", page.Markup));
+            page.Instance.timer.Dispose();
+
+            Assert.Contains("Launch in May", page.Markup);
+            Assert.Contains("Budget approved", page.Find("textarea").GetAttribute("value") ?? page.Find("textarea").TextContent);
+            Assert.Empty(page.FindAll("button"));
+        }
+    }
+}
