@@ -34,6 +34,7 @@ namespace ValdaDex.Tests
             Assert.Contains("Add decision", page.Markup);
             Assert.DoesNotContain("Invite participants", page.Markup);
             page.Find("textarea[name=Notes]").Change("Launch in May");
+            Eventually(() => Assert.Equal("Launch in May", (string)State()["Notes"]));
             Click(page, "End");
 
             Eventually(() =>

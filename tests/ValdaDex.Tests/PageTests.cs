@@ -51,7 +51,7 @@ namespace ValdaDex.Tests
             page.WaitForAssertion(() => Assert.Contains("Falcon weekly sync", page.Markup));
             page.FindAll(".rz-event-content").First(e => e.TextContent.Contains("Falcon weekly sync")).Click();
 
-            Assert.EndsWith($"/Meeting/{Store.Events[0]["id"]}", Uri);
+            Eventually(() => Assert.EndsWith($"/Meeting/{Store.Events[0]["id"]}", Uri));
         }
 
         [Fact]
@@ -116,7 +116,6 @@ namespace ValdaDex.Tests
         public async Task Agendas_are_made_edited_and_deleted_in_one_file_and_a_nameless_one_is_refused()
         {
             var page = Render<Agendas>();
-            page.WaitForElement("button");
             Click(page, "Create new");
             Click(page, "Add item");
             page.Find("form").Submit();

@@ -29,7 +29,6 @@ namespace ValdaDex.Tests
         {
             _ = Dialogs;
             var page = Render<Projects>();
-            page.WaitForElement("table");
             Click(page, "Create new");
 
             Dialogs.WaitForElement("input[name=Title]").Change("Falcon launch plan");
@@ -48,7 +47,6 @@ namespace ValdaDex.Tests
             _ = Dialogs;
             var board = Render<Project>(p => p.Add(b => b.projectid, plan.Id));
 
-            board.WaitForElement(".drop-target");
             Click(board, "Add new bucket");
             Dialogs.WaitForElement("input[name=Title]").Change("Done");
             Click(Dialogs, "Save");

@@ -95,8 +95,11 @@ namespace ValdaDex.Tests
         }
 
         /// <summary>Clicks the button that shows the text</summary>
-        protected static void Click(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> component, string text) =>
+        protected static void Click(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> component, string text)
+        {
+            component.WaitForAssertion(() => Assert.Contains(component.FindAll("button"), b => b.TextContent.Trim().EndsWith(text)));
             component.FindAll("button").First(b => b.TextContent.Trim().EndsWith(text)).Click();
+        }
 
         private class BearerToken(string token) : DelegatingHandler
         {
