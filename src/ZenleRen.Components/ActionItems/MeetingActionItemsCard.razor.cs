@@ -1,0 +1,13 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Localization;
+using ZenleRen365.Shared;
+
+namespace ZenleRen.Components.ActionItems
+{
+    public partial class MeetingActionItemsCard
+    {
+        [Parameter] public IMeeting runningMeeting { get; set; }
+        [Parameter] public bool GuestMode { get; set; }
+        [Inject] private IStringLocalizer<zenleRen365Strings> Loc { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Localization;
+using ZenleRen365.Shared;
+
+namespace ZenleRen.Components.Projects
+{
+    public partial class MeetingProjectCard
+    {
+        [Parameter] public IMeeting runningMeeting { get; set; }
+        [Parameter] public bool GuestMode { get; set; }
+        [Inject] private IStringLocalizer<zenleRen365Strings> Loc { get; set; }
+    }
+}
