@@ -78,4 +78,26 @@ namespace ValdaDex.Tests
             Assert.Empty(Store.Tasks);
         }
     }
+
+    public class ProjectListTests(StandIn standIn) : AppTest(standIn)
+    {
+        [Fact]
+        public async Task The_project_list_shows_a_page_of_25_sorts_by_name_and_filters()
+        {
+            foreach (var title in new[] { "Bravo", "Alpha", "Charlie" }.Concat(Enumerable.Range(1, 23).Select(n => $"Zulu {n:00}")))
+            {
+                await Graph.Planner.Plans.PostAsync(new PlannerPlan { Owner = (string)Store.Groups[0]["id"], Title = title });
+            }
+            var page = Render<Projects>();
+            string[] Rows() => page.FindAll("p[style='cursor:pointer;']").Select(p => p.TextContent).ToArray();
+            page.WaitForAssertion(() => Assert.Equal(25, Rows().Length));
+            Assert.DoesNotContain("Zulu 23", Rows());
+
+            page.FindAll("th div").First(d => d.TextContent.Contains("Name")).Click();
+            page.WaitForAssertion(() => Assert.Equal(new[] { "Alpha", "Bravo", "Charlie" }, Rows().Take(3)));
+
+            page.Find("input[id$=Title]").Change("rav");
+            page.WaitForAssertion(() => Assert.Equal(new[] { "Bravo" }, Rows()));
+        }
+    }
 }
