@@ -855,7 +855,7 @@ namespace ValdaDex.Pages
                 var documenturl = await SaveBinder(mem, "MeetingBinder.docx");
 
                 await SaveAs(JSRuntime, "MeetingBinder.docx", mem.ToArray());
-                await JSRuntime.InvokeAsync<object>("open", documenturl, "_blank");
+                await JSRuntime.InvokeVoidAsync("open", documenturl, "_blank");
                 runningMeeting.BinderFinalized = true;
                 runningMeeting.Notify();
 
