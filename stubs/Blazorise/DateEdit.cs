@@ -9,8 +9,7 @@ namespace Blazorise
 {
     public enum DateInputMode
     {
-        Date,
-        DateTime
+        Date
     }
 
     public class DateEdit<TValue> : ComponentBase
@@ -21,13 +20,13 @@ namespace Blazorise
         [Parameter] public Expression<Func<TValue>> DateExpression { get; set; }
         [Parameter(CaptureUnmatchedValues = true)] public Dictionary<string, object> Attributes { get; set; }
 
-        private string Format => InputMode == DateInputMode.Date ? "yyyy-MM-dd" : "yyyy-MM-ddTHH:mm";
+        private const string Format = "yyyy-MM-dd";
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenElement(0, "input");
             builder.AddMultipleAttributes(1, Attributes);
-            builder.AddAttribute(2, "type", InputMode == DateInputMode.Date ? "date" : "datetime-local");
+            builder.AddAttribute(2, "type", "date");
             builder.AddAttribute(3, "value", Date switch
             {
                 DateTimeOffset offset => offset.ToString(Format, CultureInfo.InvariantCulture),
