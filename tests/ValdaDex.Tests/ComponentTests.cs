@@ -44,18 +44,18 @@ namespace ValdaDex.Tests
             Click(timer, "Start");
             timer.WaitForAssertion(() => Assert.True(Shown() <= TimeSpan.Parse("00:09:58")), TimeSpan.FromSeconds(5));
             Click(timer, "Pause");
-            var held = Shown();
+            timer.WaitForAssertion(() => Assert.Equal(paused, Shown()));
+            var held = paused;
             Thread.Sleep(1500);
-            Assert.Equal(held, paused);
             Assert.Equal(held, Shown());
 
             Click(timer, "Start");
             timer.WaitForAssertion(() => Assert.True(Shown() < held), TimeSpan.FromSeconds(5));
             Click(timer, "End");
 
+            timer.WaitForAssertion(() => Assert.Empty(timer.FindAll("button")));
             Assert.Equal(Shown(), ended);
             Assert.Equal(ended, TimeSpan.Parse(meeting.RemainingTime));
-            Assert.Empty(timer.FindAll("button"));
         }
 
         [Fact]
@@ -68,9 +68,9 @@ namespace ValdaDex.Tests
             var chosen = OpenDialog<AgendaChooser>(new() { ["runningMeeting"] = meeting });
             Dialogs.WaitForElement(".rz-dialog-content button").Click();
 
+            Assert.Equal("Weekly sync", ((Agenda)await chosen).Name);
             Assert.Equal(new[] { ("Welcome", "09:00"), ("Budget", "09:05"), ("Close", "09:25") }, meeting.MeetingAgenda.Select(i => (i.Title, i.estStartTime.ToString("HH:mm"))));
             Assert.True(notified);
-            Assert.Equal("Weekly sync", ((Agenda)await chosen).Name);
         }
 
         [Fact]
@@ -88,8 +88,8 @@ namespace ValdaDex.Tests
                 Eventually(() => Assert.Contains(StandIn.Store.TodoTasks, t => (string)t["title"] == title && (string)t["listId"] == "todo-tasks"));
                 Click(Dialogs, "Close");
 
-                Assert.Equal(automatically ? new[] { title } : new string[0], meeting.ActionItems.Select(a => a.title));
                 Assert.Equal(automatically, await closedWith != null);
+                Assert.Equal(automatically ? new[] { title } : new string[0], meeting.ActionItems.Select(a => a.title));
             }
         }
 

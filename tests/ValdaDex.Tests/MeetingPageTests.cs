@@ -26,13 +26,16 @@ namespace ValdaDex.Tests
         {
             var page = Render<Meeting>(p => p.Add(m => m.MeetingId, (string)Store.Events[0]["id"]));
             Eventually(() => Assert.NotNull(Content("thisMeeting.meetingv1")));
-            Assert.Contains("Invite participants", page.Markup);
+            page.WaitForAssertion(() => Assert.Contains("Invite participants", page.Markup));
             Assert.DoesNotContain("Add decision", page.Markup);
 
             Click(page, "Start");
             Eventually(() => Assert.Equal((int)MeetingStatus.InSession, (int)State()["Status"]));
-            Assert.Contains("Add decision", page.Markup);
-            Assert.DoesNotContain("Invite participants", page.Markup);
+            page.WaitForAssertion(() =>
+            {
+                Assert.Contains("Add decision", page.Markup);
+                Assert.DoesNotContain("Invite participants", page.Markup);
+            });
             page.Find("textarea[name=Notes]").Change("Launch in May");
             Eventually(() => Assert.Equal("Launch in May", (string)State()["Notes"]));
             Click(page, "End");
@@ -43,7 +46,7 @@ namespace ValdaDex.Tests
                 Assert.Equal("Launch in May", (string)State()["Notes"]);
                 Assert.Contains("Meeting ended at", State()["AdditionalNotes"].ToJsonString());
             });
-            Assert.Contains("Finalize binder", page.Markup);
+            page.WaitForAssertion(() => Assert.Contains("Finalize binder", page.Markup));
             page.FindAll("span").First(s => s.TextContent == "Get binder").Click();
             Eventually(() => Assert.NotNull(Content("MeetingBinder.docx")));
             using var binder = WordprocessingDocument.Open(new MemoryStream(Content("MeetingBinder.docx")), false);

@@ -19,7 +19,7 @@ namespace ValdaDex.Tests
             var header = Render<LoginDisplay>();
             Assert.Contains("Alex Wilber", header.Markup);
             Click(header, "Log out");
-            Assert.EndsWith("authentication/logout", Uri);
+            Eventually(() => Assert.EndsWith("authentication/logout", Uri));
 
             Auth.SetNotAuthorized();
             header.Render();
@@ -60,11 +60,11 @@ namespace ValdaDex.Tests
             var page = Render<ActionItems>();
             page.WaitForAssertion(() => Assert.Contains("Draft the launch mail", page.Markup));
             page.FindAll("td").First(td => td.TextContent.Contains("Draft the launch mail")).Click();
-            var id = Uri.Split('/').Last();
+            var id = (string)Store.TodoTasks.Single(t => (string)t["title"] == "Draft the launch mail")["id"];
+            Eventually(() => Assert.EndsWith($"/{id}", Uri));
 
             var item = Render<ValdaDex.Pages.ActionItem>(p => p.Add(a => a.actionitemid, id));
 
-            Assert.Equal((string)Store.TodoTasks.Single(t => (string)t["title"] == "Draft the launch mail")["id"], id);
             item.WaitForAssertion(() => Assert.Contains("Action item - Draft the launch mail", item.Markup));
         }
 
@@ -88,7 +88,7 @@ namespace ValdaDex.Tests
 
             page.Find("input[name=FT_MeetingNotesChatMode]").ParentElement.ParentElement.QuerySelector(".rz-chkbox-box").Click();
 
-            Assert.True(Services.GetRequiredService<AppConfiguration>().MeetingNotesChatMode);
+            Eventually(() => Assert.True(Services.GetRequiredService<AppConfiguration>().MeetingNotesChatMode));
         }
 
         [Fact]
@@ -99,7 +99,7 @@ namespace ValdaDex.Tests
 
             page.FindAll("dt").First(d => d.TextContent == "What is zenleRen365?").Click();
 
-            Assert.Contains("runs your Outlook meetings", page.Markup);
+            page.WaitForAssertion(() => Assert.Contains("runs your Outlook meetings", page.Markup));
         }
 
         [Fact]
@@ -119,11 +119,11 @@ namespace ValdaDex.Tests
             Click(page, "Create new");
             Click(page, "Add item");
             page.Find("form").Submit();
+            page.WaitForAssertion(() => Assert.Contains("Name is required", page.Markup));
             Assert.DoesNotContain(StandIn.Store.Items, i => (string)i["name"] == Agenda.FileName);
-            Assert.Contains("Name is required", page.Markup);
 
             page.Find("input[name=AgendaName]").Change("Weekly sync");
-            page.Find("input[placeholder=Title]").Change("Welcome");
+            page.WaitForElement("input[placeholder=Title]").Change("Welcome");
             page.Find("form").Submit();
             page.WaitForAssertion(() => Assert.Empty(page.FindAll("form")));
             Assert.Equal("Welcome", (await Agenda.LoadAllAsync(Graph)).Single().Items.Single().Title);
@@ -136,7 +136,7 @@ namespace ValdaDex.Tests
 
             Click(page, "delete");
             Eventually(() => Assert.Equal("[]", System.Text.Encoding.UTF8.GetString(Store.Content[(string)Store.Items.Single(i => (string)i["name"] == Agenda.FileName)["id"]])));
-            Assert.DoesNotContain("Weekly sync", page.Markup);
+            page.WaitForAssertion(() => Assert.DoesNotContain("Weekly sync", page.Markup));
         }
     }
 }

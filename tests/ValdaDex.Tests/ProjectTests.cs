@@ -75,7 +75,7 @@ namespace ValdaDex.Tests
             ClickIcon(board, "B", "delete");
             Click(Dialogs, "Yes");
             board.WaitForAssertion(() => Assert.Equal(new[] { "C", "A" }, Buckets(board)));
-            Assert.Empty(Store.Tasks);
+            Eventually(() => Assert.Empty(Store.Tasks));
         }
     }
 
