@@ -168,7 +168,6 @@ namespace Office365Stub
                 lock (gate) s.Messages.Add(message);
                 return Results.Accepted();
             });
-            app.MapGet("/v1.0/me/messages", (GraphStore s) => Collection(s.Messages));
 
             // Groups and teams
             app.MapGet("/v1.0/groups", (GraphStore s) => Collection(s.Groups.Select(g => { var c = (JsonObject)g.DeepClone(); c.Remove("members"); return c; })));

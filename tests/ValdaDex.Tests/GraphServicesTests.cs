@@ -48,11 +48,11 @@ namespace ValdaDex.Tests
 
             await MeetingSummary.SendMeetingSummary(meeting, Graph, megan);
 
-            var sent = Assert.Single((await Graph.Me.Messages.GetAsync()).Value);
-            Assert.Equal("megan.bowen@contoso.example", sent.ToRecipients.Single().EmailAddress.Address);
+            var sent = Assert.Single(StandIn.Store.Messages);
+            Assert.Equal("megan.bowen@contoso.example", (string)sent["toRecipients"][0]["emailAddress"]["address"]);
             foreach (var part in new[] { "Budget approved", "<li>Budget - ", "<li>Launch in May [Agreed]</li>", "<li>Book the venue [" })
             {
-                Assert.Contains(part, sent.Body.Content);
+                Assert.Contains(part, (string)sent["body"]["content"]);
             }
         }
     }
