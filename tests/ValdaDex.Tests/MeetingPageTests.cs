@@ -21,8 +21,16 @@ namespace ValdaDex.Tests
 
         private JsonNode State() => JsonNode.Parse(Content("thisMeeting.meetingv1"));
 
+        /// <summary>The item, once the user has opened the Post meeting menu that holds it</summary>
+        private static AngleSharp.Dom.IElement MenuItem(IRenderedComponent<Meeting> page, string text)
+        {
+            page.FindAll("span").First(s => s.TextContent == "Post meeting").Click();
+            page.WaitForAssertion(() => Assert.Contains(page.FindAll("span"), s => s.TextContent == text));
+            return page.FindAll("span").First(s => s.TextContent == text);
+        }
+
         [Fact]
-        public void Running_a_meeting_keeps_its_state_in_the_meeting_folder_with_the_menu_of_each_status_and_a_binder()
+        public void Running_a_meeting_keeps_its_state_in_the_meeting_folder_with_the_menu_of_each_status_and_a_binder_it_finalizes_before_a_reset()
         {
             var page = Render<Meeting>(p => p.Add(m => m.MeetingId, (string)Store.Events[0]["id"]));
             Eventually(() => Assert.NotNull(Content("thisMeeting.meetingv1")));
@@ -51,6 +59,18 @@ namespace ValdaDex.Tests
             Eventually(() => Assert.NotNull(Content("MeetingBinder.docx")));
             using var binder = WordprocessingDocument.Open(new MemoryStream(Content("MeetingBinder.docx")), false);
             Assert.Contains("Falcon weekly sync", binder.MainDocumentPart.Document.Body.InnerText);
+
+            Eventually(() => JSInterop.VerifyInvoke("open"));
+            MenuItem(page, "Finalize binder").Click();
+            Eventually(() =>
+            {
+                Assert.Contains(Store.Attachments.ToList(), a => (string)a["eventId"] == (string)Store.Events[0]["id"] && (string)a["name"] == "MeetingBinder.PDF");
+                Assert.Null(File("MeetingBinder.docx"));
+            });
+            _ = Dialogs;
+            MenuItem(page, "Reset meeting").Click();
+            Click(Dialogs, "Yes");
+            page.WaitForAssertion(() => Assert.Contains("Invite participants", page.Markup));
         }
 
         [Fact]

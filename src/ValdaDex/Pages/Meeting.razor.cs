@@ -570,7 +570,7 @@ namespace ValdaDex.Pages
 
             using (var ms = new MemoryStream())
             {
-                documentstream.CopyTo(ms);
+                await documentstream.CopyToAsync(ms);
 
                 FileAttachment attachment = new FileAttachment
                 {
@@ -856,7 +856,6 @@ namespace ValdaDex.Pages
 
                 await SaveAs(JSRuntime, "MeetingBinder.docx", mem.ToArray());
                 await JSRuntime.InvokeVoidAsync("open", documenturl, "_blank");
-                runningMeeting.BinderFinalized = true;
                 runningMeeting.Notify();
 
             }
@@ -939,6 +938,7 @@ namespace ValdaDex.Pages
                 runningMeeting.AdditionalNotes.Clear();
                 runningMeeting.RemainingTime = (runningMeeting.EndDate - runningMeeting.StartDate).ToString("hh\\:mm");
                 runningMeeting.Notify();
+                StateHasChanged();
             }
         }
 
@@ -1181,10 +1181,7 @@ namespace ValdaDex.Pages
                 builder.AddAttribute(2, "Value", (object)value);
             }
             builder.AddAttribute(3, "Icon", icon);
-            if (!visible)
-            {
-                builder.AddAttribute(4, "Visible", false);
-            }
+            builder.AddAttribute(4, "Visible", visible);
             builder.CloseComponent();
         }
 
