@@ -15,8 +15,8 @@ namespace ZenleRen365.Shared
 
         public static async Task<List<Agenda>> LoadAllAsync(GraphServiceClient graph)
         {
-            var drive = await graph.Me.Drive.GetAsync();
-            var file = drive.Items?.FirstOrDefault(a => a.Name == FileName);
+            var drive = await graph.Me.Drive.GetAsync(c => c.QueryParameters.Expand = new[] { "root($expand=children)" });
+            var file = drive.Root.Children?.FirstOrDefault(a => a.Name == FileName);
             if (file == null)
             {
                 return new List<Agenda>();
@@ -27,8 +27,8 @@ namespace ZenleRen365.Shared
 
         public static async Task SaveAllAsync(GraphServiceClient graph, List<Agenda> agendas)
         {
-            var drive = await graph.Me.Drive.GetAsync();
-            var file = drive.Items?.FirstOrDefault(a => a.Name == FileName)
+            var drive = await graph.Me.Drive.GetAsync(c => c.QueryParameters.Expand = new[] { "root($expand=children)" });
+            var file = drive.Root.Children?.FirstOrDefault(a => a.Name == FileName)
                 ?? await graph.Drives[drive.Id].Items[drive.Root.Id].Children.PostAsync(new DriveItem { Name = FileName, File = new FileObject() });
             using var stream = new MemoryStream(JsonSerializer.SerializeToUtf8Bytes(agendas));
             await graph.Drives[drive.Id].Items[file.Id].Content.PutAsync(stream);

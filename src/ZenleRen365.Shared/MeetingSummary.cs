@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text;
 using Microsoft.Graph;
 using Microsoft.Graph.Me.SendMail;
@@ -10,7 +11,7 @@ namespace ZenleRen365.Shared
     {
         public static async Task SendMeetingSummary(IMeeting meeting, GraphServiceClient graph, Attendee attendee)
         {
-            var sb = new StringBuilder($"<h1>{meeting.Name}</h1>");
+            var sb = new StringBuilder($"<h1>{WebUtility.HtmlEncode(meeting.Name)}</h1>");
             List("Agenda", meeting.MeetingAgenda?.Select(a => $"{a.Title} - {a.estStartTime:HH:mm}"), sb);
             sb.Append($"<h2>Notes</h2>{meeting.Notes}");
             foreach (var note in meeting.AdditionalNotes ?? new List<AdditionalNote>())
@@ -41,7 +42,7 @@ namespace ZenleRen365.Shared
             sb.Append($"<h2>{heading}</h2><ul>");
             foreach (var line in lines)
             {
-                sb.Append($"<li>{line}</li>");
+                sb.Append($"<li>{WebUtility.HtmlEncode(line)}</li>");
             }
             sb.Append("</ul>");
         }

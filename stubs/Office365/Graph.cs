@@ -67,7 +67,8 @@ namespace Office365Stub
         }
 
         /// <summary>Resolves a Planner order hint "previous next!" (either may be empty) into a hint that sorts
-        /// (ordinal) after previous and before next among the siblings; both empty puts it first.</summary>
+        /// (ordinal) after previous and before next, as Graph does, without looking at the other siblings;
+        /// both empty puts it first among the siblings.</summary>
         public static string OrderHint(string hint, IEnumerable<string> siblings)
         {
             var parts = (hint ?? "").TrimEnd('!', ' ').Split(' ', 2);
@@ -80,14 +81,6 @@ namespace Office365Stub
             if (previous == "" && next == "")
             {
                 next = sorted.FirstOrDefault() ?? "";
-            }
-            else if (previous == "")
-            {
-                previous = sorted.LastOrDefault(s => string.CompareOrdinal(s, next) < 0) ?? "";
-            }
-            else if (next == "")
-            {
-                next = sorted.FirstOrDefault(s => string.CompareOrdinal(s, previous) > 0) ?? "";
             }
 
             // Digits and capitals only, so that hints sort alike ordinally and by culture
@@ -240,6 +233,8 @@ namespace Office365Stub
                     {
                         var item = list(s).Find(o => (string)o["id"] == id);
                         if (item == null) return Results.NotFound();
+                        if (IfMatchRefused(item, request) is { } refused) return refused;
+                        patch["@odata.etag"] = "W/\"" + GraphStore.NewId() + "\"";
                         if (patch["orderHint"] != null)
                         {
                             patch["orderHint"] = GraphStore.OrderHint((string)patch["orderHint"], list(s).Where(o => o != item && (string)o["planId"] == (string)item["planId"]).Select(o => (string)o["orderHint"]));
@@ -248,11 +243,25 @@ namespace Office365Stub
                     }
                     return Results.NoContent();
                 });
-                app.MapDelete($"/v1.0/planner/{kind}/{{id}}", (GraphStore s, string id) =>
+                app.MapDelete($"/v1.0/planner/{kind}/{{id}}", (GraphStore s, string id, HttpRequest request) =>
                 {
-                    lock (gate) return list(s).RemoveAll(o => (string)o["id"] == id) == 0 ? Results.NotFound() : Results.NoContent();
+                    lock (gate)
+                    {
+                        var item = list(s).Find(o => (string)o["id"] == id);
+                        if (item == null) return Results.NotFound();
+                        if (IfMatchRefused(item, request) is { } refused) return refused;
+                        list(s).Remove(item);
+                        return Results.NoContent();
+                    }
                 });
             }
+        }
+
+        /// <summary>Planner changes and deletes an object only with If-Match of its current @odata.etag: 400 without one, 412 on another</summary>
+        private static IResult IfMatchRefused(JsonObject item, HttpRequest request)
+        {
+            var ifMatch = request.Headers.IfMatch.ToString();
+            return ifMatch == "" ? Results.BadRequest() : ifMatch != (string)item["@odata.etag"] ? Results.StatusCode(412) : null;
         }
 
         private static JsonObject DriveItemJson(GraphStore s, JsonObject item, HttpRequest request)
@@ -297,17 +306,20 @@ namespace Office365Stub
 
         private static void MapDrive(WebApplication app)
         {
+            // As Graph does, the root only with $expand=root, and its children only with root($expand=children)
             app.MapGet("/v1.0/me/drive", (GraphStore s, HttpRequest request) =>
             {
                 lock (gate)
                 {
-                    var root = (JsonObject)s.Root.DeepClone();
-                    root["children"] = new JsonArray(Children(s, "root").Select(c => (JsonNode)DriveItemJson(s, c, request)).ToArray());
-                    return Results.Json(new JsonObject
+                    var expand = request.Query["$expand"].ToString();
+                    var drive = new JsonObject { ["id"] = s.DriveId, ["driveType"] = "business" };
+                    if (expand.StartsWith("root"))
                     {
-                        ["id"] = s.DriveId, ["driveType"] = "business", ["root"] = root,
-                        ["items"] = new JsonArray(s.Items.Select(i => (JsonNode)DriveItemJson(s, i, request)).ToArray())
-                    });
+                        var root = (JsonObject)s.Root.DeepClone();
+                        if (expand.Contains("children")) root["children"] = new JsonArray(Children(s, "root").Select(c => (JsonNode)DriveItemJson(s, c, request)).ToArray());
+                        drive["root"] = root;
+                    }
+                    return Results.Json(drive);
                 }
             });
 

@@ -42,7 +42,7 @@ namespace ValdaDex.Tests
         {
             var meeting = new ZenleRenMeeting(await Graph.Me.Events[(string)StandIn.Store.Events[1]["id"]].GetAsync()) { Notes = "Budget approved" };
             meeting.MeetingAgenda.Add(new MeetingAgendaItems { Title = "Budget", Minutes = 20, estStartTime = meeting.StartDate });
-            meeting.Decisions.Add(new MeetingDecision { Title = "Launch in May", Status = "Agreed" });
+            meeting.Decisions.Add(new MeetingDecision { Title = "Q&A before the <launch>", Status = "Agreed" });
             meeting.ActionItems.Add(new ZenleRenTask { title = "Book the venue", dueDateTime = DateTime.UtcNow });
             var megan = new Attendee { EmailAddress = new EmailAddress { Name = "Megan Bowen", Address = "megan.bowen@contoso.example" } };
 
@@ -50,7 +50,7 @@ namespace ValdaDex.Tests
 
             var sent = Assert.Single(StandIn.Store.Messages);
             Assert.Equal("megan.bowen@contoso.example", (string)sent["toRecipients"][0]["emailAddress"]["address"]);
-            foreach (var part in new[] { "Budget approved", "<li>Budget - ", "<li>Launch in May [Agreed]</li>", "<li>Book the venue [" })
+            foreach (var part in new[] { "Budget approved", "<li>Budget - ", "<li>Q&amp;A before the &lt;launch&gt; [Agreed]</li>", "<li>Book the venue [" })
             {
                 Assert.Contains(part, (string)sent["body"]["content"]);
             }

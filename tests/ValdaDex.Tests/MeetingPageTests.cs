@@ -4,11 +4,13 @@ using System.Text.Json.Nodes;
 using Bunit;
 using DocumentFormat.OpenXml.Packaging;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Http;
 using ValdaDex.Pages;
 using ZenleRen365.Shared;
 
 namespace ValdaDex.Tests
 {
+    [Collection("MeetingBinder, a static class")]
     public class MeetingPageTests(StandIn standIn) : AppTest(standIn)
     {
         private JsonObject File(string name)
@@ -59,6 +61,8 @@ namespace ValdaDex.Tests
             Eventually(() => Assert.NotNull(Content("MeetingBinder.docx")));
             using var binder = WordprocessingDocument.Open(new MemoryStream(Content("MeetingBinder.docx")), false);
             Assert.Contains("Falcon weekly sync", binder.MainDocumentPart.Document.Body.InnerText);
+            var start = DateTime.Parse((string)Store.Events[0]["start"]["dateTime"]).ToLocalTime();
+            Assert.Contains($"Date: {start:dddd d MMM yyyy HH:mm}", binder.MainDocumentPart.Document.Body.InnerText);
 
             Eventually(() => JSInterop.VerifyInvoke("open"));
             MenuItem(page, "Finalize binder").Click();
@@ -74,21 +78,43 @@ namespace ValdaDex.Tests
         }
 
         [Fact]
-        public async Task The_guest_view_shows_the_meeting_as_it_was_saved_to_the_meeting_store_and_changes_nothing()
+        public async Task The_guest_view_shows_the_meeting_once_it_is_saved_to_the_meeting_store_changes_nothing_and_polls_on_through_an_outage()
         {
+            var outage = false;
+            var refused = 0;
+            Services.Configure<HttpClientFactoryOptions>("ServerAPI.NoAuthenticationClient", o => o.HttpMessageHandlerBuilderActions.Add(b => b.AdditionalHandlers.Add(new Outage(() => outage, () => refused++))));
             IMeeting meeting = new ZenleRenMeeting(await Graph.Me.Events[(string)Store.Events[1]["id"]].GetAsync()) { Notes = "Budget approved", Status = MeetingStatus.InSession };
             meeting.Decisions.Add(new MeetingDecision { Title = "Launch in May", Status = "Agreed" });
             var client = Services.GetRequiredService<IHttpClientFactory>().CreateClient("ServerAPI.NoAuthenticationClient");
-            var saved = await (await client.PostAsJsonAsync("api/saveMeetingFile", new MeetingStorage { PartitionKey = "ZenleRen365", ZenleRenMeeting = JsonSerializer.Serialize(meeting) }))
-                .Content.ReadFromJsonAsync<MeetingStorage>();
+            var rowKey = Guid.NewGuid().ToString();
+            Task Share() => client.PostAsJsonAsync("api/saveMeetingFile", new MeetingStorage { PartitionKey = "ZenleRen365", RowKey = rowKey, ZenleRenMeeting = JsonSerializer.Serialize(meeting) });
 
-            var page = Render<MeetingGuest>(p => p.Add(g => g.url, saved.RowKey));
-            page.WaitForAssertion(() => Assert.Contains("Budget review", page.Markup));
-            page.Instance.timer.Dispose();
+            // The link opened before the meeting is in the store
+            var page = Render<MeetingGuest>(p => p.Add(g => g.url, rowKey));
+            await Share();
+            page.WaitForAssertion(() => Assert.Contains("Budget review", page.Markup), TimeSpan.FromSeconds(10));
 
             Assert.Contains("Launch in May", page.Markup);
             Assert.Contains("Budget approved", page.Find("textarea").GetAttribute("value") ?? page.Find("textarea").TextContent);
             Assert.Empty(page.FindAll("button"));
+
+            outage = true;
+            Eventually(() => Assert.NotEqual(0, refused));
+            outage = false;
+            meeting.Notes = "Budget approved, launch in May";
+            await Share();
+            page.WaitForAssertion(() => Assert.Contains("launch in May", page.Find("textarea").GetAttribute("value") ?? page.Find("textarea").TextContent), TimeSpan.FromSeconds(10));
+            page.Instance.timer.Dispose();
+        }
+
+        private class Outage(Func<bool> down, Action refuse) : DelegatingHandler
+        {
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                if (!down()) return base.SendAsync(request, cancellationToken);
+                refuse();
+                throw new HttpRequestException("The network is down");
+            }
         }
     }
 }

@@ -30,6 +30,20 @@ namespace ValdaDex.Tests
         }
 
         [Fact]
+        public void Signed_out_the_pages_that_read_Graph_send_the_user_home_and_stop()
+        {
+            SignOut();
+
+            Render<Projects>();
+            Render<ValdaDex.Pages.Project>(p => p.Add(b => b.projectid, "plan-1"));
+            Render<ValdaDex.Pages.ActionItem>(p => p.Add(a => a.actionitemid, "item-1"));
+            Render<MeetingRecordings>();
+
+            NothingThrows();
+            Assert.Equal("http://localhost/", Uri);
+        }
+
+        [Fact]
         public void The_dashboard_shows_next_weeks_meetings_the_open_action_items_and_the_user()
         {
             var page = Render<ValdaDex.Pages.Index>();
@@ -46,12 +60,26 @@ namespace ValdaDex.Tests
         [Fact]
         public void The_calendar_loads_the_range_it_shows_and_an_event_opens_its_meeting()
         {
-            var page = Render<Scheduler>();
+            // Today at noon: in the week the calendar opens on, within the hours it shows, whenever the test runs
+            var noon = Store.Events[0].DeepClone().AsObject();
+            noon["id"] = "noon-event";
+            noon["subject"] = "Launch review";
+            noon["start"] = Office365Stub.GraphStore.DateTimeTimeZone(DateTime.Today.AddHours(12).ToUniversalTime());
+            noon["end"] = Office365Stub.GraphStore.DateTimeTimeZone(DateTime.Today.AddHours(13).ToUniversalTime());
+            Store.Events.Add(noon);
+            try
+            {
+                var page = Render<Scheduler>();
 
-            page.WaitForAssertion(() => Assert.Contains("Falcon weekly sync", page.Markup));
-            page.FindAll(".rz-event-content").First(e => e.TextContent.Contains("Falcon weekly sync")).Click();
+                page.WaitForAssertion(() => Assert.Contains("Launch review", page.Markup));
+                page.FindAll(".rz-event-content").First(e => e.TextContent.Contains("Launch review")).Click();
 
-            Eventually(() => Assert.EndsWith($"/Meeting/{Store.Events[0]["id"]}", Uri));
+                Eventually(() => Assert.EndsWith("/Meeting/noon-event", Uri));
+            }
+            finally
+            {
+                Store.Events.Remove(noon);
+            }
         }
 
         [Fact]
@@ -66,6 +94,10 @@ namespace ValdaDex.Tests
             var item = Render<ValdaDex.Pages.ActionItem>(p => p.Add(a => a.actionitemid, id));
 
             item.WaitForAssertion(() => Assert.Contains("Action item - Draft the launch mail", item.Markup));
+
+            // A stale link shows an empty item
+            Render<ValdaDex.Pages.ActionItem>(p => p.Add(a => a.actionitemid, id + "-gone"));
+            NothingThrows();
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using Bunit;
 using Microsoft.Graph.Models;
 using ValdaDex.Pages;
@@ -12,9 +13,10 @@ namespace ValdaDex.Tests
         {
             var plan = await Graph.Planner.Plans.PostAsync(new PlannerPlan { Owner = GroupId, Title = "Falcon board" });
             var made = new List<PlannerBucket>();
-            foreach (var name in buckets)
+            foreach (var name in buckets.Reverse())
             {
-                made.Add(await Graph.Planner.Buckets.PostAsync(new PlannerBucket { PlanId = plan.Id, Name = name, OrderHint = $"{made.LastOrDefault()?.OrderHint} !" }));
+                // As the board adds them: each one first
+                made.Insert(0, await Graph.Planner.Buckets.PostAsync(new PlannerBucket { PlanId = plan.Id, Name = name, OrderHint = " !" }));
             }
             return (plan, made);
         }
@@ -25,18 +27,19 @@ namespace ValdaDex.Tests
             board.FindAll(".drop-target").First(t => t.QuerySelector("h4").TextContent == bucket).QuerySelectorAll("i").First(i => i.TextContent == icon).Click();
 
         [Fact]
-        public void A_new_project_is_a_plan_of_the_chosen_group_and_joins_the_list()
+        public void A_new_project_is_a_plan_of_the_chosen_group_even_where_two_groups_share_its_name_and_joins_the_list()
         {
+            Store.Groups.Add(new JsonObject { ["id"] = "second-falcon", ["displayName"] = "Falcon Launch", ["members"] = new JsonArray() });
             _ = Dialogs;
             var page = Render<Projects>();
             Click(page, "Create new");
 
             Dialogs.WaitForElement("input[name=Title]").Change("Falcon launch plan");
-            Dialogs.FindAll("li").First(li => li.TextContent == "Falcon Launch").Click();
+            Dialogs.FindAll("li").Last(li => li.TextContent == "Falcon Launch").Click();
             Dialogs.Find("form").Submit();
 
             page.WaitForAssertion(() => Assert.Contains("Falcon launch plan", page.Markup));
-            Assert.Equal(GroupId, (string)Store.Plans.Single(p => (string)p["title"] == "Falcon launch plan")["owner"]);
+            Assert.Equal("second-falcon", (string)Store.Plans.Single(p => (string)p["title"] == "Falcon launch plan")["owner"]);
         }
 
         [Fact]
@@ -56,6 +59,13 @@ namespace ValdaDex.Tests
 
             var done = (string)Store.Buckets.Single(b => (string)b["name"] == "Done")["id"];
             Eventually(() => Assert.Equal(done, (string)Store.Tasks.Single()["bucketId"]));
+
+            // Edited on the board, with its due date cleared
+            board.Find(".rz-card .rz-card").DoubleClick();
+            Dialogs.WaitForElement("textarea[name=Title]").Change("Send the press release");
+            Dialogs.Find("input[type=date]").Change("");
+            Click(Dialogs, "Save");
+            Eventually(() => Assert.Equal("Send the press release", (string)Store.Tasks.Single()["title"]));
         }
 
         [Fact]
@@ -82,7 +92,7 @@ namespace ValdaDex.Tests
     public class ProjectListTests(StandIn standIn) : AppTest(standIn)
     {
         [Fact]
-        public async Task The_project_list_shows_a_page_of_25_sorts_by_name_and_filters()
+        public async Task The_project_list_shows_a_page_of_25_of_all_the_plans_sorts_by_name_and_filters()
         {
             foreach (var title in new[] { "Bravo", "Alpha", "Charlie" }.Concat(Enumerable.Range(1, 23).Select(n => $"Zulu {n:00}")))
             {
@@ -92,12 +102,17 @@ namespace ValdaDex.Tests
             string[] Rows() => page.FindAll("p[style='cursor:pointer;']").Select(p => p.TextContent).ToArray();
             page.WaitForAssertion(() => Assert.Equal(25, Rows().Length));
             Assert.DoesNotContain("Zulu 23", Rows());
+            Assert.Contains("26 items", page.Find(".rz-pager-summary").TextContent);
 
             page.FindAll("th div").First(d => d.TextContent.Contains("Name")).Click();
             page.WaitForAssertion(() => Assert.Equal(new[] { "Alpha", "Bravo", "Charlie" }, Rows().Take(3)));
+            page.Find(".rz-pager-next").Click();
+            page.WaitForAssertion(() => Assert.Equal(new[] { "Zulu 23" }, Rows()));
 
             page.Find("input[id$=Title]").Change("rav");
             page.WaitForAssertion(() => Assert.Equal(new[] { "Bravo" }, Rows()));
+            page.Find("input[id$=Title]").Change("");
+            page.WaitForAssertion(() => Assert.Equal(25, Rows().Length));
         }
     }
 }

@@ -5,6 +5,7 @@ using ZenleRen365.Shared;
 
 namespace ValdaDex.Tests
 {
+    [Collection("MeetingBinder, a static class")]
     public class SharedTests
     {
         private static Event GraphEvent() => new()

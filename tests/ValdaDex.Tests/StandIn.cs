@@ -58,12 +58,24 @@ namespace ValdaDex.Tests
                 ["Graph:BaseUrl"] = "http://localhost:5100/v1.0", ["MeetingStore:BaseUrl"] = "http://localhost:5100/"
             }).Build();
             var token = standIn.Token;
-            ValdaDex.Program.AddServices(Services, configuration).AddHttpMessageHandler(() => new BearerToken(token));
+            ValdaDex.Program.AddServices(Services, configuration).AddHttpMessageHandler(() => new BearerToken(() => signedOut ? null : token));
             Services.ConfigureAll<HttpClientFactoryOptions>(o => o.HttpMessageHandlerBuilderActions.Add(b => b.PrimaryHandler = standIn.Server.CreateHandler()));
             Services.AddScoped(_ => standIn.CreateClient());
             Auth = AddAuthorization();
             Auth.SetAuthorized("Alex Wilber");
         }
+
+        private bool signedOut;
+
+        /// <summary>Signs the user out: the pages see no user, and Graph calls carry no token</summary>
+        protected void SignOut()
+        {
+            signedOut = true;
+            Auth.SetNotAuthorized();
+        }
+
+        /// <summary>No page threw for two seconds: what would show the app's error bar</summary>
+        protected void NothingThrows() => Assert.False(Renderer.UnhandledException.Wait(TimeSpan.FromSeconds(2)));
 
         private IRenderedComponent<Radzen.Blazor.RadzenDialog> dialogs;
 
@@ -101,11 +113,11 @@ namespace ValdaDex.Tests
             component.FindAll("button").First(b => b.TextContent.Trim().EndsWith(text)).Click();
         }
 
-        private class BearerToken(string token) : DelegatingHandler
+        private class BearerToken(Func<string> token) : DelegatingHandler
         {
             protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
             {
-                request.Headers.Authorization = new("Bearer", token);
+                if (token() is { } bearer) request.Headers.Authorization = new("Bearer", bearer);
                 return base.SendAsync(request, cancellationToken);
             }
         }

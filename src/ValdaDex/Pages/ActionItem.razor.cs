@@ -45,10 +45,11 @@ namespace ValdaDex.Pages
             Console.WriteLine("Attempted to get state");
             Console.WriteLine(state.User.Identity.AuthenticationType);
             if (string.IsNullOrEmpty(state.User.Identity.AuthenticationType)) { 
-                _navman.NavigateTo("/", false, false); }
+                _navman.NavigateTo("/", false, false);
+                return; }
 
             await _actionitems.LoadItemsAsync(_graph);
-            thisItem = _actionitems.ActionItems.Where(a => a.id == actionitemid).First();
+            thisItem = _actionitems.ActionItems.Where(a => a.id == actionitemid).FirstOrDefault(thisItem);
         }
     }
 }

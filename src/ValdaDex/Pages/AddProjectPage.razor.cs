@@ -47,7 +47,7 @@ public partial class AddProjectPage
     {
         var plan = new PlannerPlan
         {
-            Owner = groups.Where(a => a.DisplayName == GroupId).First().Id,
+            Owner = GroupId,
             Title = model.DisplayName
         };
 

@@ -563,7 +563,7 @@ namespace ValdaDex.Pages
             var driveContent = _graph.Drives[driveItem.Id].Items[runningMeeting.binderdocId].Content;
 
             Action<Microsoft.Kiota.Abstractions.RequestConfiguration<ContentRequestBuilder.ContentRequestBuilderGetQueryParameters>> config = (requestConfiguration =>
-                requestConfiguration.Headers.Add("format", "pdf"));
+                requestConfiguration.QueryParameters.Format = "pdf");
                 
 
             var documentstream = await driveContent.GetAsync(config);
@@ -838,8 +838,6 @@ namespace ValdaDex.Pages
                     meetingdate = DateTime.Parse(ThisMeeting.End.DateTime);
                     meetingdate = meetingdate.ToLocalTime();
                     var scheduledend = meetingdate.ToString("dddd d MMM yyyy HH:mm");
-
-                    MeetingBinder.MeetingDate = scheduledend;
 
                     MeetingBinder.ScheduledEnd = scheduledend;
 

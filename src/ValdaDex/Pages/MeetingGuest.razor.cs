@@ -35,10 +35,21 @@ namespace ValdaDex.Pages
             timer = new System.Threading.Timer(
                 async (stateInfo) =>
                 {
-                    await LoadMeeting(url);
-                    StateHasChanged();
+                    if (polling) return;
+                    polling = true;
+                    try
+                    {
+                        await LoadMeeting(url);
+                        loading = runningMeeting == null;
+                        await InvokeAsync(StateHasChanged);
+                    }
+                    catch (Exception)
+                    {
+                        // the next poll tries again
+                    }
+                    polling = false;
                 }, new System.Threading.AutoResetEvent(false), 5000, 5000);
-            loading = false;
+            loading = runningMeeting == null;
         }
 
         public async Task LoadMeeting(string MeetingId)
@@ -54,6 +65,7 @@ namespace ValdaDex.Pages
 
             };
             var result = await NoAuthenticationClient.SendAsync(request);
+            if (!result.IsSuccessStatusCode) return;
             var JsonString = await result.Content.ReadAsStringAsync();
 
             var options = new System.Text.Json.JsonSerializerOptions
@@ -67,6 +79,8 @@ namespace ValdaDex.Pages
         }
 
         public bool loading { get; set; } = true;
+
+        private bool polling;
 
         [Inject]
         private IStringLocalizer<zenleRen365Strings> Loc { get; set; }

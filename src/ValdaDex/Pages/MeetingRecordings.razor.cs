@@ -33,9 +33,12 @@ public class MeetingRecordings : ComponentBase
         var authstate = (await _authState.GetAuthenticationStateAsync());
 
         if (string.IsNullOrEmpty(authstate.User.Identity.AuthenticationType))
+        {
             _navman.NavigateTo("/", false);
+            return;
+        }
 
-        var drive = await _graph.Me.Drive.GetAsync();
+        var drive = await _graph.Me.Drive.GetAsync(c => c.QueryParameters.Expand = new[] { "root($expand=children)" });
         Parent = drive.Root;
         Root = Parent;
         var recordingsfolder = (drive.Root.Children.Where(a => a.Name == "Recordings").FirstOrDefault(Root));

@@ -44,6 +44,7 @@ namespace ValdaDex.Pages
             if (string.IsNullOrEmpty(authState.User.Identity.AuthenticationType))
             {
                 _navman.NavigateTo("/", replace: false, forceLoad: false);
+                return;
             }
             await LoadData();
         }
@@ -72,6 +73,8 @@ namespace ValdaDex.Pages
             });
             await buckPageIterator.IterateAsync();
             buckets = buckets.OrderByDescending(a => a.OrderHint).ToList();
+            thisPlan.Buckets = buckets;
+            thisPlan.Tasks = tasks;
 
             loading = false;
         }
@@ -126,7 +129,8 @@ namespace ValdaDex.Pages
             {
                 BucketId = bucketId
             };
-            await _graph.Planner.Tasks[thistask.Id].PatchAsync(updatetask);
+            var current = await _graph.Planner.Tasks[thistask.Id].GetAsync();
+            await _graph.Planner.Tasks[thistask.Id].PatchAsync(updatetask, c => c.Headers.Add("If-Match", current.AdditionalData["@odata.etag"].ToString()));
             var index = tasks.IndexOf(tasks.Find(p => p.Id == data));
             var updThistask = await _graph.Planner.Tasks[thistask.Id].GetAsync();
             tasks[index] = updThistask;
@@ -144,9 +148,9 @@ namespace ValdaDex.Pages
                 {
                     PlannerTask editTask = new PlannerTask();
                     editTask.Title = thisTask.Title;
-                    editTask.DueDateTime = ((DateTimeOffset)thisTask.DueDateTime).DateTime.ToLocalTime();
+                    editTask.DueDateTime = ((DateTimeOffset?)thisTask.DueDateTime)?.DateTime.ToLocalTime();
                     var x = await _graph.Planner.Tasks[task.Id].GetAsync();
-                    await _graph.Planner.Tasks[task.Id].PatchAsync(editTask);
+                    await _graph.Planner.Tasks[task.Id].PatchAsync(editTask, c => c.Headers.Add("If-Match", x.AdditionalData["@odata.etag"].ToString()));
                     task.Title = thisTask.Title;
                     task.DueDateTime = thisTask.DueDateTime;
                     StateHasChanged();
@@ -192,7 +196,7 @@ namespace ValdaDex.Pages
                                 var taskExists = await _graph.Planner.Tasks[thistask.Id].GetAsync();
                                 if (taskExists != null)
                                 {
-                                    await _graph.Planner.Tasks[thistask.Id].DeleteAsync();
+                                    await _graph.Planner.Tasks[thistask.Id].DeleteAsync(c => c.Headers.Add("If-Match", taskExists.AdditionalData["@odata.etag"].ToString()));
                                 }
                             }
                             catch (Exception ex)
@@ -205,7 +209,7 @@ namespace ValdaDex.Pages
                     try
                     {
                         var bucketExists = await _graph.Planner.Buckets[b.Id].GetAsync();
-                        await _graph.Planner.Buckets[b.Id].DeleteAsync();
+                        await _graph.Planner.Buckets[b.Id].DeleteAsync(c => c.Headers.Add("If-Match", bucketExists.AdditionalData["@odata.etag"].ToString()));
                     }
                     catch (Exception ex)
                     {
@@ -224,9 +228,9 @@ namespace ValdaDex.Pages
             int indexOfBucket = bucketsOrdered.IndexOf(bucket);
             var x = bucketsOrdered[indexOfBucket + 1];
             string OrderHint;
-            if (indexOfBucket > bucketsOrdered.Count - 2)
+            if (indexOfBucket < bucketsOrdered.Count - 2)
             {
-                OrderHint = bucketsOrdered[indexOfBucket + 1].OrderHint + " " + bucketsOrdered[indexOfBucket + 2].OrderHint;
+                OrderHint = bucketsOrdered[indexOfBucket + 1].OrderHint + " " + bucketsOrdered[indexOfBucket + 2].OrderHint + "!";
             }
             else
             {
@@ -237,7 +241,7 @@ namespace ValdaDex.Pages
             {
                 OrderHint = OrderHint
             };
-            await _graph.Planner.Buckets[updBucket.Id].PatchAsync(updateBucket);
+            await _graph.Planner.Buckets[updBucket.Id].PatchAsync(updateBucket, c => c.Headers.Add("If-Match", updBucket.AdditionalData["@odata.etag"].ToString()));
             await LoadData();
             StateHasChanged();
 
@@ -261,7 +265,7 @@ namespace ValdaDex.Pages
             {
                 OrderHint = OrderHint
             };
-            await _graph.Planner.Buckets[updBucket.Id].PatchAsync(updateBucket);
+            await _graph.Planner.Buckets[updBucket.Id].PatchAsync(updateBucket, c => c.Headers.Add("If-Match", updBucket.AdditionalData["@odata.etag"].ToString()));
             await LoadData();
             StateHasChanged();
 

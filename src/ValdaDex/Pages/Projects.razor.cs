@@ -31,6 +31,8 @@ namespace ValdaDex.Pages
 
         private IEnumerable<PlannerPlan> myProjects { get; set; }
 
+        private IEnumerable<PlannerPlan> allProjects { get; set; }
+
         private bool ready { get; set; }
 
         protected override async Task OnInitializedAsync()
@@ -39,7 +41,7 @@ namespace ValdaDex.Pages
             if (string.IsNullOrEmpty(authState.User.Identity.AuthenticationType))
             {
                 _navman.NavigateTo("/", forceLoad: false);
-
+                return;
             }
 
             List<PlannerPlan> plans = new List<PlannerPlan>();
@@ -53,7 +55,7 @@ namespace ValdaDex.Pages
                         });
                 await pageIterator.IterateAsync();
 
-            myProjects = plans;
+            myProjects = allProjects = plans;
             LoadData(new LoadDataArgs() { Skip = 0, Top = 25 });
             ready = true;
         }
@@ -67,9 +69,9 @@ namespace ValdaDex.Pages
             if(result != null)
             {
                 ready = false;
-                wrkRel = myProjects.ToList();
+                wrkRel = allProjects.ToList();
                 wrkRel.Add(result);
-                myProjects = wrkRel;
+                myProjects = allProjects = wrkRel;
                 ready = true;
             }
             else
@@ -88,6 +90,7 @@ namespace ValdaDex.Pages
         void LoadData(LoadDataArgs args)
         {
             Console.WriteLine(args.Filter);
+            myProjects = allProjects;
             var query = myProjects.AsQueryable();
 
             // Filter the data
@@ -113,7 +116,7 @@ namespace ValdaDex.Pages
 
 
             // Count
-            count = myProjects.Count();
+            count = query.Count();
         }
     }
 }

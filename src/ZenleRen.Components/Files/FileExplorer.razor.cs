@@ -17,7 +17,7 @@ namespace ZenleRen.Components.Files
         /// <summary>Finds the meeting's folder in the drive's root, or makes it, then lists its files</summary>
         protected override async Task OnInitializedAsync()
         {
-            var drive = await GraphService.Me.Drive.GetAsync();
+            var drive = await GraphService.Me.Drive.GetAsync(c => c.QueryParameters.Expand = new[] { "root($expand=children)" });
             var name = $"{Meeting.Subject} {DateTime.Parse(Meeting.Start.DateTime):yyyy-MM-dd HH.mm}";
             folder = drive.Root.Children?.FirstOrDefault(c => c.Name == name && c.Folder != null)
                 ?? await GraphService.Drives[drive.Id].Items[drive.Root.Id].Children.PostAsync(new DriveItem { Name = name, Folder = new Folder() });
