@@ -21,7 +21,7 @@ namespace ValdaDex.Tests
             Click(header, "Log out");
             Eventually(() => Assert.EndsWith("authentication/logout", Uri));
 
-            Auth.SetNotAuthorized();
+            SignOut();
             header.Render();
             var home = Render<ValdaDex.Pages.Index>();
 
