@@ -1025,8 +1025,8 @@ namespace ValdaDex.Pages
 
                 builder.OpenElement(17, "div");
                 builder.AddAttribute(18, "class", "row");
-                RenderColumn(builder, "col-xl-6 col-l5-12 py-2", RenderNotesCard);
-                RenderColumn(builder, "col-xl-6 col-l5-12", column =>
+                RenderColumn(builder, "col-xl-6 col-lg-12 py-2", RenderNotesCard);
+                RenderColumn(builder, "col-xl-6 col-lg-12", column =>
                 {
                     column.OpenElement(0, "div");
                     column.AddAttribute(1, "class", "row");
