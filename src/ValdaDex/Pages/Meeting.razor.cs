@@ -1176,7 +1176,7 @@ namespace ValdaDex.Pages
             builder.AddAttribute(1, "Text", text);
             if (value != null)
             {
-                builder.AddAttribute(2, "Value", (object)value);
+                builder.AddAttribute(2, "Value", value);
             }
             builder.AddAttribute(3, "Icon", icon);
             builder.AddAttribute(4, "Visible", visible);
@@ -1186,13 +1186,13 @@ namespace ValdaDex.Pages
         private void RenderMeetingTimer(RenderTreeBuilder builder)
         {
             builder.OpenComponent<ZenleRen.Components.Schedule.MeetingTimer>(0);
-            builder.AddAttribute(1, "StartTime", (object)DateTime.Parse(ThisMeeting.Start.DateTime));
-            builder.AddAttribute(2, "EndTime", (object)DateTime.Parse(ThisMeeting.End.DateTime));
+            builder.AddAttribute(1, "StartTime", DateTime.Parse(ThisMeeting.Start.DateTime));
+            builder.AddAttribute(2, "EndTime", DateTime.Parse(ThisMeeting.End.DateTime));
             builder.AddAttribute(3, "Started", EventCallback.Factory.Create<DateTime>(this, StartedHandler));
             builder.AddAttribute(4, "Ended", EventCallback.Factory.Create<TimeSpan>(this, EndedHandler));
             builder.AddAttribute(5, "Paused", EventCallback.Factory.Create<TimeSpan>(this, PausedHandler));
             builder.AddAttribute(6, "MeetingClick", EventCallback.Factory.Create<TimeSpan>(this, ClickHandler));
-            builder.AddAttribute(7, "runningMeeting", (object)runningMeeting);
+            builder.AddAttribute(7, "runningMeeting", runningMeeting);
             builder.CloseComponent();
         }
 
@@ -1200,14 +1200,14 @@ namespace ValdaDex.Pages
         {
             builder.OpenComponent<ZenleRen.Components.Schedule.MeetingAgendaCard>(0);
             builder.AddAttribute(1, "AgendaChosen", EventCallback.Factory.Create<Agenda>(this, RunningAgendaChangedHandler));
-            builder.AddAttribute(2, "runningMeeting", (object)runningMeeting);
+            builder.AddAttribute(2, "runningMeeting", runningMeeting);
             builder.CloseComponent();
         }
 
         private void RenderProjectCard(RenderTreeBuilder builder)
         {
             builder.OpenComponent<ZenleRen.Components.Projects.MeetingProjectCard>(0);
-            builder.AddAttribute(1, "runningMeeting", (object)runningMeeting);
+            builder.AddAttribute(1, "runningMeeting", runningMeeting);
             builder.CloseComponent();
         }
 
@@ -1215,7 +1215,7 @@ namespace ValdaDex.Pages
         {
             builder.OpenComponent<ZenleRen.Components.Schedule.ParticipantsCard>(0);
             builder.AddAttribute(1, "ParticipantAdded", EventCallback.Factory.Create(this, ParticipantAddedHandler));
-            builder.AddAttribute(2, "runningMeeting", (object)runningMeeting);
+            builder.AddAttribute(2, "runningMeeting", runningMeeting);
             builder.CloseComponent();
         }
 
@@ -1225,29 +1225,29 @@ namespace ValdaDex.Pages
             builder.AddAttribute(1, "SizeChanged", EventCallback.Factory.Create<bool>(this, SizeChangedHandler));
             builder.AddAttribute(2, "NotesChanged", EventCallback.Factory.Create<string>(this, NotesChangedHandler));
             builder.AddAttribute(3, "Notes", runningMeeting.Notes);
-            builder.AddAttribute(4, "runningMeeting", (object)runningMeeting);
+            builder.AddAttribute(4, "runningMeeting", runningMeeting);
             builder.CloseComponent();
         }
 
         private void RenderActionItemsCard(RenderTreeBuilder builder)
         {
             builder.OpenComponent<ZenleRen.Components.ActionItems.MeetingActionItemsCard>(0);
-            builder.AddAttribute(1, "runningMeeting", (object)runningMeeting);
+            builder.AddAttribute(1, "runningMeeting", runningMeeting);
             builder.CloseComponent();
         }
 
         private void RenderDecisionsCard(RenderTreeBuilder builder)
         {
             builder.OpenComponent<ZenleRen.Components.MeetingDecisionsCard>(0);
-            builder.AddAttribute(1, "runningMeeting", (object)runningMeeting);
+            builder.AddAttribute(1, "runningMeeting", runningMeeting);
             builder.CloseComponent();
         }
 
         private void RenderFileExplorer(RenderTreeBuilder builder)
         {
             builder.OpenComponent<ZenleRen.Components.Files.FileExplorer>(0);
-            builder.AddAttribute(1, "Meeting", (object)ThisMeeting);
-            builder.AddAttribute(2, "GraphService", (object)_graph);
+            builder.AddAttribute(1, "Meeting", ThisMeeting);
+            builder.AddAttribute(2, "GraphService", _graph);
             builder.AddAttribute(3, "MeetingFolderFound", EventCallback.Factory.Create<DriveItem>(this, MeetingFolderFoundHandler));
             builder.CloseComponent();
         }

@@ -30,7 +30,7 @@ public class MeetingRecordings : ComponentBase
 
     protected override async Task OnInitializedAsync()
     {
-        var authstate = (await _authState.GetAuthenticationStateAsync());
+        var authstate = await _authState.GetAuthenticationStateAsync();
 
         if (string.IsNullOrEmpty(authstate.User.Identity.AuthenticationType))
         {
@@ -41,7 +41,7 @@ public class MeetingRecordings : ComponentBase
         var drive = await _graph.Me.Drive.GetAsync(c => c.QueryParameters.Expand = new[] { "root($expand=children)" });
         Parent = drive.Root;
         Root = Parent;
-        var recordingsfolder = (drive.Root.Children.Where(a => a.Name == "Recordings").FirstOrDefault(Root));
+        var recordingsfolder = drive.Root.Children.Where(a => a.Name == "Recordings").FirstOrDefault(Root);
         if (recordingsfolder == Root) // create a new folder
         {
             DriveItem dr = new()
@@ -104,7 +104,7 @@ public class MeetingRecordings : ComponentBase
         builder.OpenComponent<RadzenDataGrid<DriveItem>>(16);
         builder.AddAttribute(17, "AllowSorting", true);
         builder.AddAttribute(18, "AllowFiltering", true);
-        builder.AddAttribute(19, "Data", (IEnumerable<DriveItem>)Recordings.OrderByDescending(a => a.CreatedDateTime));
+        builder.AddAttribute(19, "Data", Recordings.OrderByDescending(a => a.CreatedDateTime));
         builder.AddMultipleAttributes(20, new Dictionary<string, object>
         {
             { "FilterText", Loc["Filter"].Value },

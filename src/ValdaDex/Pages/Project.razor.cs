@@ -161,7 +161,7 @@ namespace ValdaDex.Pages
 
         private void MenuHandler(MenuItemEventArgs e)
         {
-            switch ((string)e.Value)
+            switch (e.Value)
             {
                 case "filter-all":
                     FilterCompleted = false;
@@ -302,12 +302,12 @@ namespace ValdaDex.Pages
                 {
                     items.OpenComponent<RadzenMenuItem>(15);
                     items.AddAttribute(16, "Text", (string)Loc["ActiveOnly"]);
-                    items.AddAttribute(17, "Value", (object)"filter-active");
+                    items.AddAttribute(17, "Value", "filter-active");
                     items.AddAttribute(18, "Icon", "radio_button_unchecked");
                     items.CloseComponent();
                     items.OpenComponent<RadzenMenuItem>(19);
                     items.AddAttribute(20, "Text", (string)Loc["AllTasks"]);
-                    items.AddAttribute(21, "Value", (object)"filter-all");
+                    items.AddAttribute(21, "Value", "filter-all");
                     items.AddAttribute(22, "Icon", "check_circle_outline");
                     items.CloseComponent();
                 }));
@@ -341,7 +341,7 @@ namespace ValdaDex.Pages
             builder.CloseElement();
 
             builder.OpenElement(41, "p");
-            builder.AddContent(42, (object)thisPlan.Details);
+            builder.AddContent(42, thisPlan.Details);
             builder.CloseElement();
 
             builder.OpenElement(43, "div");
