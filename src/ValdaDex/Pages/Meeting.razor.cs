@@ -260,17 +260,6 @@ namespace ValdaDex.Pages
         /// <returns>Returns the Sharepoint Meeting Folder binder URL</returns>
         private async Task<string> SaveBinder(MemoryStream ms, string fileName)
         {
-
-            DriveItem newDriveItem = new DriveItem
-            {
-                Name = fileName,
-                Content = ms.ToArray(),
-                AdditionalData = new Dictionary<string, object>()
-                    {
-                        { "@microsoft.graph.conflictBehavior" , "replace" }
-                    }
-            };
-
             var drive = await _graph.Me.Drive.GetAsync();
             ms.Position = 0;
             var thisItem = await _graph.Drives[drive.Id].Items[runningMeeting.MeetingFolderId].ItemWithPath(fileName).Content.PutAsync(ms);
@@ -943,9 +932,8 @@ namespace ValdaDex.Pages
 
         public async Task CancelMeeting()
         {
-            var thiscomment = await dialogService.OpenAsync<ZenleRen.Components.Schedule.CancelMeetingForm>($"{Loc["CancelMeeting"]}", null);
+            string result = await dialogService.OpenAsync<ZenleRen.Components.Schedule.CancelMeetingForm>($"{Loc["CancelMeeting"]}", null);
 
-            string result = thiscomment;
             if (!String.IsNullOrEmpty(result))
             {
                 var cancelbody = new CancelPostRequestBody

@@ -92,7 +92,7 @@ namespace ValdaDex.Pages
                         PlanId = thisPlan.Id,
                         OrderHint = " !"
                     };
-                    var addbucket = await _graph.Planner.Buckets.PostAsync(newBucket);
+                    await _graph.Planner.Buckets.PostAsync(newBucket);
                     thisPlan = await _graph.Planner.Plans[thisPlan.Id].GetAsync();
                     _notifyservice.Notify(NotificationSeverity.Success, Loc["SuccessfullyAddedBucket"], "", 3000);
                     await LoadData();
@@ -226,7 +226,6 @@ namespace ValdaDex.Pages
         {
             List<PlannerBucket> bucketsOrdered = buckets.OrderBy(a => a.OrderHint).ToList();
             int indexOfBucket = bucketsOrdered.IndexOf(bucket);
-            var x = bucketsOrdered[indexOfBucket + 1];
             string OrderHint;
             if (indexOfBucket < bucketsOrdered.Count - 2)
             {
@@ -250,7 +249,6 @@ namespace ValdaDex.Pages
         {
             List<PlannerBucket> bucketsOrdered = buckets.OrderBy(a => a.OrderHint).ToList();
             int indexOfBucket = bucketsOrdered.IndexOf(bucket);
-            var x = bucketsOrdered[indexOfBucket - 1];
             string OrderHint;
             if (indexOfBucket < 2)
             {
