@@ -917,9 +917,9 @@ namespace ValdaDex.Pages
 
         private async Task ResetMeeting()
         {
-            var retor = await dialogService.Confirm(Loc["AreYouSure"], Loc["MenuResetMeeting"],
+            var confirmed = await dialogService.Confirm(Loc["AreYouSure"], Loc["MenuResetMeeting"],
                                                     new ConfirmOptions() { OkButtonText = Loc["Yes"], CancelButtonText = Loc["No"] });
-            if (retor != null && (bool)retor)
+            if (confirmed != null && (bool)confirmed)
             {
                 runningMeeting.Status = MeetingStatus.NotStarted;
                 runningMeeting.AdditionalNotes.Clear();

@@ -44,7 +44,7 @@ public class MeetingRecordings : ComponentBase
         var recordingsfolder = drive.Root.Children.Where(a => a.Name == "Recordings").FirstOrDefault(Root);
         if (recordingsfolder == Root) // create a new folder
         {
-            DriveItem dr = new()
+            DriveItem newFolder = new()
             {
                 Name = "Recordings",
                 Folder = new Folder(),
@@ -53,7 +53,7 @@ public class MeetingRecordings : ComponentBase
                     {"@microsoft.graph.conflictBehavior", "rename"}
                 }
             };
-            recordingsfolder = await _graph.Drives[drive.Id].Items[Root.Id].Children.PostAsync(dr);
+            recordingsfolder = await _graph.Drives[drive.Id].Items[Root.Id].Children.PostAsync(newFolder);
         }
         var page = await _graph.Drives[drive.Id].Items[recordingsfolder.Id].Children.GetAsync();
         

@@ -116,8 +116,8 @@ namespace ValdaDex.Pages
                 thisTask.BucketId = bucketId;
                 thisTask.PlanId = thisPlan.Id;
 
-                var thatTask = await _graph.Planner.Tasks.PostAsync(thisTask);
-                tasks.Add(thatTask);
+                var createdTask = await _graph.Planner.Tasks.PostAsync(thisTask);
+                tasks.Add(createdTask);
                 StateHasChanged();
             }
 
@@ -149,8 +149,8 @@ namespace ValdaDex.Pages
                     PlannerTask editTask = new PlannerTask();
                     editTask.Title = thisTask.Title;
                     editTask.DueDateTime = ((DateTimeOffset?)thisTask.DueDateTime)?.DateTime.ToLocalTime();
-                    var x = await _graph.Planner.Tasks[task.Id].GetAsync();
-                    await _graph.Planner.Tasks[task.Id].PatchAsync(editTask, c => c.Headers.Add("If-Match", x.AdditionalData["@odata.etag"].ToString()));
+                    var current = await _graph.Planner.Tasks[task.Id].GetAsync();
+                    await _graph.Planner.Tasks[task.Id].PatchAsync(editTask, c => c.Headers.Add("If-Match", current.AdditionalData["@odata.etag"].ToString()));
                     task.Title = thisTask.Title;
                     task.DueDateTime = thisTask.DueDateTime;
                     StateHasChanged();
@@ -235,12 +235,12 @@ namespace ValdaDex.Pages
             {
                 OrderHint = bucketsOrdered[indexOfBucket + 1].OrderHint + " ! !";
             }
-            var updBucket = await _graph.Planner.Buckets[bucket.Id].GetAsync();
+            var currentBucket = await _graph.Planner.Buckets[bucket.Id].GetAsync();
             var updateBucket = new PlannerBucket
             {
                 OrderHint = OrderHint
             };
-            await _graph.Planner.Buckets[updBucket.Id].PatchAsync(updateBucket, c => c.Headers.Add("If-Match", updBucket.AdditionalData["@odata.etag"].ToString()));
+            await _graph.Planner.Buckets[currentBucket.Id].PatchAsync(updateBucket, c => c.Headers.Add("If-Match", currentBucket.AdditionalData["@odata.etag"].ToString()));
             await LoadData();
             StateHasChanged();
 
@@ -258,12 +258,12 @@ namespace ValdaDex.Pages
             {
                 OrderHint = bucketsOrdered[indexOfBucket - 2].OrderHint + " " + bucketsOrdered[indexOfBucket - 1].OrderHint + "!";
             }
-            var updBucket = await _graph.Planner.Buckets[bucket.Id].GetAsync();
+            var currentBucket = await _graph.Planner.Buckets[bucket.Id].GetAsync();
             var updateBucket = new PlannerBucket
             {
                 OrderHint = OrderHint
             };
-            await _graph.Planner.Buckets[updBucket.Id].PatchAsync(updateBucket, c => c.Headers.Add("If-Match", updBucket.AdditionalData["@odata.etag"].ToString()));
+            await _graph.Planner.Buckets[currentBucket.Id].PatchAsync(updateBucket, c => c.Headers.Add("If-Match", currentBucket.AdditionalData["@odata.etag"].ToString()));
             await LoadData();
             StateHasChanged();
 

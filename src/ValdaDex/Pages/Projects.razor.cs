@@ -63,15 +63,15 @@ namespace ValdaDex.Pages
         async Task AddProject()
         {
             var groups = await _graph.Groups.GetAsync();
-            List<PlannerPlan> wrkRel = new List<PlannerPlan>();
+            List<PlannerPlan> projects = new List<PlannerPlan>();
             PlannerPlan result = await dialogService.OpenAsync<AddProjectPage>(Loc["CreateNewProject"], new Dictionary<string, object>(), null);
 
             if(result != null)
             {
                 ready = false;
-                wrkRel = allProjects.ToList();
-                wrkRel.Add(result);
-                myProjects = allProjects = wrkRel;
+                projects = allProjects.ToList();
+                projects.Add(result);
+                myProjects = allProjects = projects;
                 ready = true;
             }
             else
