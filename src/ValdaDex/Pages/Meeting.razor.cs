@@ -346,9 +346,9 @@ namespace ValdaDex.Pages
 
                 string jsonstring = await result.Content.ReadAsStringAsync();
 
-                var authitem = JsonSerializer.Deserialize<MeetingStorage>(jsonstring, options);
+                var storedMeeting = JsonSerializer.Deserialize<MeetingStorage>(jsonstring, options);
 
-                runningMeeting.FunctionsGuid = authitem.RowKey;
+                runningMeeting.FunctionsGuid = storedMeeting.RowKey;
             }
             finally
             {
@@ -386,9 +386,9 @@ namespace ValdaDex.Pages
         private async Task LoadRunningMeeting()
         {
 
-            var driveItem = await _graph.Me.Drive.GetAsync();
+            var drive = await _graph.Me.Drive.GetAsync();
 
-            var children = await _graph.Drives[driveItem.Id].Items[runningMeeting.MeetingFolderId].Children.GetAsync();
+            var children = await _graph.Drives[drive.Id].Items[runningMeeting.MeetingFolderId].Children.GetAsync();
 
             bool found = false;
 
@@ -397,7 +397,7 @@ namespace ValdaDex.Pages
                 if (file.Name == "thisMeeting.meetingv1")
                 {
                     Console.WriteLine("Found Meeting File");
-                    var thisFile = await _graph.Drives[driveItem.Id].Items[file.Id].GetAsync();
+                    var thisFile = await _graph.Drives[drive.Id].Items[file.Id].GetAsync();
 
                     object downloadUrl = null;
 
@@ -547,9 +547,9 @@ namespace ValdaDex.Pages
 
         private async Task FinalizeBinder()
         {
-            var driveItem = await _graph.Me.Drive.GetAsync();
+            var drive = await _graph.Me.Drive.GetAsync();
 
-            var driveContent = _graph.Drives[driveItem.Id].Items[runningMeeting.binderdocId].Content;
+            var driveContent = _graph.Drives[drive.Id].Items[runningMeeting.binderdocId].Content;
 
             Action<Microsoft.Kiota.Abstractions.RequestConfiguration<ContentRequestBuilder.ContentRequestBuilderGetQueryParameters>> config = (requestConfiguration =>
                 requestConfiguration.QueryParameters.Format = "pdf");
@@ -570,7 +570,7 @@ namespace ValdaDex.Pages
                 await _graph.Me.Events[runningMeeting.meetingId].Attachments.PostAsync(attachment);          
             }
 
-            await _graph.Drives[driveItem.Id].Items[runningMeeting.binderdocId].DeleteAsync();
+            await _graph.Drives[drive.Id].Items[runningMeeting.binderdocId].DeleteAsync();
             runningMeeting.BinderFinalized = true;
             runningMeeting.Notify();
         }
@@ -719,20 +719,20 @@ namespace ValdaDex.Pages
 
         private async void ShareMeeting()
         {
-            var driveItem = await _graph.Me.Drive.GetAsync();
+            var drive = await _graph.Me.Drive.GetAsync();
 
             bool found = false;
 
-            var children = await _graph.Drives[driveItem.Id].Items[runningMeeting.MeetingFolderId].Children.GetAsync();
+            var children = await _graph.Drives[drive.Id].Items[runningMeeting.MeetingFolderId].Children.GetAsync();
 
-            string folderid = "";
+            string fileid = "";
 
             foreach (DriveItem file in children.Value)
             {
                 if (file.Name == "thisMeeting.meetingv1")
                 {
                     found = true;
-                    folderid = file.Id;
+                    fileid = file.Id;
                 }
             }
 
@@ -746,7 +746,7 @@ namespace ValdaDex.Pages
                     Scope = "anonymous",
                     RetainInheritedPermissions = false,
                 };
-                await _graph.Drives[driveItem.Id].Items[folderid].CreateLink.PostAsync(requestBody);           
+                await _graph.Drives[drive.Id].Items[fileid].CreateLink.PostAsync(requestBody);           
 
 
             }
